@@ -1,0 +1,17 @@
+using System;
+
+using Zenletia.Kablok.Runtime.evaluator.environments;
+using Zenletia.Kablok.Runtime.parser.sexpressions;
+
+namespace Zenletia.Kablok.Runtime.exceptions
+{
+	public class PatternSyntaxException : MatcherException
+	{
+		public PatternSyntaxException(String key, Object[] args,
+					      bool evaluating)
+			: base(key, args, evaluating)
+		{
+		}
+	}
+
+}

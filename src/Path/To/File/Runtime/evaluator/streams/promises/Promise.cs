@@ -1,0 +1,6 @@
+namespace Zenletia.Kablok.Runtime.evaluator.streams.promises {
+    public abstract class Promise : Forzable {
+
+        public abstract Flowable force();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zenletia.Kablok.Runtime.tokenizer
+{
+	public interface TokenizerInterface
+	{
+		Token nextToken();
+
+		object getReader();
+	}
+
+}
