@@ -747,6 +747,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 	[System.Serializable]
 	public class SymbolAtom : Atom, System.Runtime.Serialization.IObjectReference 
 	{
+		private String name;
+
 		// Hack to eliminate referencial switching when serializing
 		public Object GetRealObject( System.Runtime.Serialization.StreamingContext sc)  {
 			return SymbolTable.getSymbol(name);

@@ -69,6 +69,7 @@ namespace Zenletia.Kablok.Runtime.evaluator
 			readPrimitives(new QuoteFunctions(this), "quote");
 			readPrimitives(new KNIFunctions(this), "kni");
 			readPrimitives(new PredicateFunctions(this), "predicate");
+			readPrimitives(new ResourceFunctions(this), "resource");
 		}
 
 		/// <summary> Load the primitives from the specific function group </summary>
@@ -76,6 +77,11 @@ namespace Zenletia.Kablok.Runtime.evaluator
 		{
 			for (int i = 0; i < t.getNumberOfFunctions(); i++)
 				THE_SYSTEM_ENVIRONMENT.addBinding(SymbolTable.getSymbol(t.getFunction(i).ToString()), new PrimitiveFunctionAtom(t, i));
+		}
+
+		static Globals()
+		{
+			System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 		}
 
 		/// <summary> Global state constructor </summary>

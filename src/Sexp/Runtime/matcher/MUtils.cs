@@ -4,19 +4,14 @@ using Zenletia.Kablok.Runtime.parser.sexpressions;
 using Zenletia.Kablok.Runtime.parser.sexpressions.atoms;
 using Zenletia.Kablok.Runtime.parser.sexpressions.compounds;
 using Zenletia.Kablok.Runtime.evaluator;
-using Zenletia.Kablok.Runtime.evaluator.configuration;
-using Zenletia.Kablok.Runtime.evaluator.transformations;
 using Zenletia.Kablok.Runtime.evaluator.environments;
 using Zenletia.Kablok.Runtime.evaluator.streams;
 using Zenletia.Kablok.Runtime.evaluator.streams.promises;
 using Zenletia.Kablok.Runtime.evaluator.primitives;
-using Zenletia.Kablok.Runtime.evaluator.primitives.internalprimitives;
-using Zenletia.Kablok.Runtime.evaluator.primitives.specialforms;
-using Zenletia.Kablok.Runtime.evaluator.primitives.primitiveprocedures;
-using Zenletia.Kablok.Runtime.macros;
 using Zenletia.Kablok.Runtime.parser;
 using Zenletia.Kablok.Runtime.utils;
 using Zenletia.Kablok.Runtime.exceptions;
+using Environment = Zenletia.Kablok.Runtime.evaluator.environments.Environment;
 
 namespace Zenletia.Kablok.Runtime.matcher
 {

@@ -1,5 +1,4 @@
 using System;
-using Zenletia.Kablok.Runtime.interpreter;
 using Zenletia.Kablok.Runtime.evaluator;
 using Zenletia.Kablok.Runtime.evaluator.environments;
 using Zenletia.Kablok.Runtime.evaluator.streams;
@@ -10,6 +9,7 @@ using Zenletia.Kablok.Runtime.parser.sexpressions.compounds;
 using Zenletia.Kablok.Runtime.exceptions;
 
 using Stack = System.Collections.Stack;
+using Environment = Zenletia.Kablok.Runtime.evaluator.environments.Environment;
 namespace Zenletia.Kablok.Runtime.matcher
 {
 	public class MatchSchArgsPreorder

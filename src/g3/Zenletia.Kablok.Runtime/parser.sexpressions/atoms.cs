@@ -3,13 +3,10 @@ using System.IO;
 using Zenletia.Kablok.Runtime.exceptions;
 using Zenletia.Kablok.Runtime.evaluator.environments;
 using Zenletia.Kablok.Runtime.evaluator.primitives;
-using Zenletia.Kablok.Runtime.evaluator.primitives.datatypes;
-using Zenletia.Kablok.Runtime.evaluator.domains;
 using Zenletia.Kablok.Runtime.evaluator;
 using Zenletia.Kablok.Runtime.evaluator.streams;
 using compounds = Zenletia.Kablok.Runtime.parser.sexpressions.compounds;
 using Environment = Zenletia.Kablok.Runtime.evaluator.environments.Environment;
-using Zenletia.Kablok.Common;
 using System.Globalization;
 
 namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms

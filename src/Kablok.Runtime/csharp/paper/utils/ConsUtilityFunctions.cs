@@ -18,7 +18,7 @@ namespace Zenletia.Kablok.Runtime.utils
 				if (ptr.getCdr().getCar() is FunctionAtom && (ptr.getCdr().getCdr() == Compound.nil))
 				{
 					// Ejecutar el segmento
-					ptr.setCdr(new Compound(((FunctionAtom)
+					ptr.setCdr(new Compound((Sexp)((FunctionAtom)
 						ptr.getCdr().getCar()).funcall(), Compound.nil));
 					return list;
 				}

@@ -23,6 +23,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions {
         public static readonly SymbolAtom SS_FRAME = SymbolTable.getSymbol("FRAME");
         public static readonly SymbolAtom SS_FUNCTION = SymbolTable.getSymbol("FUNCTION");
         public static readonly SymbolAtom SS_HASHTABLE = SymbolTable.getSymbol("HASH-TABLE");
+        public static readonly SymbolAtom SS_STORED_HASHTABLE = SymbolTable.getSymbol("STORED-HASH-TABLE");
         public static readonly SymbolAtom SS_INTEGER = SymbolTable.getSymbol("fixnum");
         public static readonly SymbolAtom SS_LIST = SymbolTable.getSymbol("PAIR");
         public static readonly SymbolAtom SS_NATIVE_CLOSURE = SymbolTable.getSymbol("NATIVE-CLOSURE");

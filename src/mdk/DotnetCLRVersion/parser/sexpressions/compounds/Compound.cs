@@ -461,7 +461,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.compounds
 
 		public override bool equalp(Sexp eqto)
 		{
-			if (eq(eqto))
+			if (this.eq(eqto))
 				return true;
 			Sexp eqtocmpd;
 			if (eqto is Compound && eqto != Compound.nil)
@@ -586,7 +586,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.compounds
 			if (Compound.nil != null)
 			{
 				string strError_jj = MessageStrings.getString("5070");
-				throw new KablokSystemException(String.Format(strError_jj), "NilCompound");
+				throw new KablokSystemException(String.Format(strError_jj), new object[] {"NilCompound"});
 			}
 		}
 

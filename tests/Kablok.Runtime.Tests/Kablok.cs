@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using Xunit;
+using Zenletia.Kablok.Start;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Zenletia.Kablok.Runtime.Tests
+{
+	/// <summary> Runs the start as a user does: expressions piped in, or files named </summary>
+	public static class Kablok
+	{
+		public static String[] Repl(String input)
+		{
+			String err;
+			return Run(new String[0], input, out err).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+		}
+
+		public static String Eval(String expression)
+		{
+			String[] lines = Repl(expression);
+			return lines[lines.Length - 1];
+		}
+
+		public static String Run(String[] files, String input, out String err)
+		{
+			TextWriter oldOut = Console.Out, oldErr = Console.Error;
+			TextReader oldIn = Console.In;
+			StringWriter output = new StringWriter(), error = new StringWriter();
+			output.NewLine = "\n";
+			Console.SetOut(output);
+			Console.SetError(error);
+			Console.SetIn(new StringReader(input));
+			try
+			{
+				Status = KablokMain.Main(files);
+			}
+			finally
+			{
+				Console.SetOut(oldOut);
+				Console.SetError(oldErr);
+				Console.SetIn(oldIn);
+			}
+			err = error.ToString();
+			return output.ToString();
+		}
+
+		public static int Status;
+
+		public static String TempFile(String text)
+		{
+			String path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".k");
+			File.WriteAllText(path, text);
+			return path;
+		}
+	}
+}
