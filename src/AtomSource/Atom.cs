@@ -388,7 +388,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 			}
 			else
 			{
-				result = new RationalAtom(intPower(numerator, lpower), intPower(denominator, lpower));
+				result = new RationalAtom(intPower(numerator, lpower), intPower(denominator, lpower)).simplify();
 			}
 
 			return result;

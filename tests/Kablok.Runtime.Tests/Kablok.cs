@@ -47,6 +47,16 @@ namespace Zenletia.Kablok.Runtime.Tests
 
 		public static int Status;
 
+		/// <summary> What a program written to a file and run by the start writes </summary>
+		public static String Output(String program)
+		{
+			String path = TempFile(program), err;
+			String output = Run(new String[] { path }, "", out err);
+			File.Delete(path);
+			Assert.Equal("", err);
+			return output;
+		}
+
 		public static String TempFile(String text)
 		{
 			String path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".k");

@@ -118,7 +118,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public override Flowable apply(Compound args, Flowable exp)
             {
                 if (args == Compound.nil)
-                    return new IntegerAtom(1);
+                    return new IntegerAtom(0);
                 Sexp first = args.getCar();
                 Sexp second;
 
@@ -1583,7 +1583,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                 }
 
                 double radious = Math.Sqrt(real*real + img*img);
-                return new FloatAtom(Math.Acos(real/radious));
+                return new FloatAtom(Math.Atan2(img, real));
             }
 
             public override String ToString()

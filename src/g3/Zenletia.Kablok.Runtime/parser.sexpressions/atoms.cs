@@ -173,7 +173,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 		public static NumberAtom complexToComplex(ComplexAtom number, ComplexAtom nexp)
 		{
 			ComplexAtom it = exptComplex(number, nexp.real);
-			ComplexAtom therest = (ComplexAtom)complexLog(number.real.doubleValue(), number.imaginary.doubleValue()).mul(nexp.imaginary);
+			ComplexAtom thelog = complexLog(number.real.doubleValue(), number.imaginary.doubleValue());
+			ComplexAtom therest = new ComplexAtom(thelog.real.mul(nexp.imaginary), thelog.imaginary.mul(nexp.imaginary));
 			ComplexAtom tsin = complexSin(therest.real.doubleValue(), therest.imaginary.doubleValue());
 			ComplexAtom tcos = complexCos(therest.real.doubleValue(), therest.imaginary.doubleValue());
 			return it.mul(tcos.add(tsin.mul(new ComplexAtom(new IntegerAtom(0), new IntegerAtom(1)))));
@@ -195,7 +196,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 		public static ComplexAtom complexLog(double r, double i)
 		{
 			double nu =  Math.Sqrt(r*r + i*i);
-			return new ComplexAtom(new FloatAtom(Math.Log(nu)), new FloatAtom(Math.Acos(r/nu)));
+			return new ComplexAtom(new FloatAtom(Math.Log(nu)), new FloatAtom(Math.Atan2(i, r)));
 		}
 
 
@@ -610,7 +611,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 				return System.Math.PI + Math.Atan(y / x);
 			
 			else
-				return Math.Atan(y / x);
+				return Math.Atan2(y, x);
 		}
 
 

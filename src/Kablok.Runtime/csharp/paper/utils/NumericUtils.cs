@@ -16,7 +16,8 @@ namespace Zenletia.Kablok.Runtime.utils
 		 */
 		public static long parseLong(String numero, int radix)
 		{
-			double cum = 0;
+			long cum = 0;
+			long power = 1;
 			numero = numero.ToUpper();
 			int digit;
 			bool isNegative = false;
@@ -33,8 +34,8 @@ namespace Zenletia.Kablok.Runtime.utils
 				{
 					throw new NumericException("Array index out of bounds");
 				}
-				cum += digit * System.Math.Pow(radix, cont);
-				cont++;
+				cum += digit * power;
+				power *= radix;
 			}
 			if (!isNegative)
 			{
@@ -80,7 +81,7 @@ namespace Zenletia.Kablok.Runtime.utils
 			return (int)parseLong(numero);
 		}
 		
-		private static String toRadixString(int number, int radix)
+		private static String toRadixString(long number, int radix)
 		{
 			bool neg = false;
 			if (number < 0)
@@ -88,7 +89,7 @@ namespace Zenletia.Kablok.Runtime.utils
 				number *= -1;
 				neg = true;
 			}
-			int div;
+			long div;
 			System.Collections.ArrayList tmp = new System.Collections.ArrayList();
 			while ((div = number / radix) > 0)
 			{
@@ -108,7 +109,7 @@ namespace Zenletia.Kablok.Runtime.utils
 			}
 			for (int i = tmp.Count - 1; i >= 0 ; i--)
 			{
-				buf.Insert(index, symbols[(int)tmp[i]]);
+				buf.Insert(index, symbols[(long)tmp[i]]);
 				index++;
 			}
 			return buf.ToString();
@@ -130,7 +131,7 @@ namespace Zenletia.Kablok.Runtime.utils
 			{
 				return number.ToString();
 			}
-			return toRadixString((int)number,radix);
+			return toRadixString(number,radix);
 		}		
 		
 		public static String floatToString(float f)
@@ -144,7 +145,7 @@ namespace Zenletia.Kablok.Runtime.utils
 		
 		public static String floatToString(double f)
 		{
-			if(f - Math.Round(f) != 0)
+			if(f - Math.Round(f) != 0 || f.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf('E') != -1)
 			{
 				return f.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}

@@ -977,7 +977,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                     default: s = ""; break;
                 }
 
-                if (s.IndexOf(c) != -1)
+                if (s.IndexOf(Char.ToLower(c)) != -1)
                 {
                     return true;
                 }
@@ -1113,7 +1113,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                             }
                             else
                             {
-                                return new ComplexAtom(new IntegerAtom(Int32.Parse(first.ToString())), new FloatAtom(Double.Parse(second.ToString(), CultureInfo.InvariantCulture)));
+                                return new ComplexAtom(new IntegerAtom(Int64.Parse(first.ToString())), new FloatAtom(Double.Parse(second.ToString(), CultureInfo.InvariantCulture)));
                             }
 
                         }
@@ -1121,17 +1121,17 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                         {
                             if (first.ToString().IndexOf('.') != -1)
                             {
-                                return new ComplexAtom(new FloatAtom(Double.Parse(first.ToString(), CultureInfo.InvariantCulture)), new IntegerAtom(Int32.Parse(second.ToString())));
+                                return new ComplexAtom(new FloatAtom(Double.Parse(first.ToString(), CultureInfo.InvariantCulture)), new IntegerAtom(Int64.Parse(second.ToString())));
                             }
                             else
                             {
-                                return new ComplexAtom(new IntegerAtom(Int32.Parse(first.ToString())), new IntegerAtom(Int32.Parse(second.ToString())));
+                                return new ComplexAtom(new IntegerAtom(Int64.Parse(first.ToString())), new IntegerAtom(Int64.Parse(second.ToString())));
                             }
                         }
                     }
                     else if (isRational)
                     {
-                        return new RationalAtom(Int32.Parse(first.ToString()), Int32.Parse(second.ToString()));
+                        return new RationalAtom(Int64.Parse(first.ToString()), Int64.Parse(second.ToString()));
                     }
                     else if (isDouble)
                     {
@@ -1141,7 +1141,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                     {
                         try
                         {
-                            return new IntegerAtom(NumericUtils.parseInt(first.ToString(), radix));
+                            return new IntegerAtom(NumericUtils.parseLong(first.ToString(), radix));
 
                         }
                         catch (NumericException)

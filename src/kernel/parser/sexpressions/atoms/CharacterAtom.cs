@@ -27,7 +27,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
         public override string ToString()
         {
-            if (Char.IsSeparator(thevalue))
+            if (thevalue == ' ')
                 return "#\\SPACE";
             if (Char.IsWhiteSpace(thevalue))
             {
@@ -71,7 +71,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         {
             port.Write('#');
             port.Write('\\');
-            if (Char.IsSeparator(thevalue))
+            if (thevalue == ' ')
                 port.Write("SPACE");
             else if (Char.IsWhiteSpace(thevalue))
             {
@@ -88,7 +88,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
                         break;
                     default:
                         port.Write('u');
-                        port.Write(NumericUtils.toHexstring(thevalue).ToLower());
+                        port.Write(unicodeString().Substring(3));
                         break;
                 }
             }
@@ -98,7 +98,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
             }
             else
             {
-                port.Write("u" + NumericUtils.toHexstring(thevalue).ToLower());
+                port.Write(unicodeString().Substring(2));
             }
         }
 

@@ -131,7 +131,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
         
         private const int MAX_MODIFIERS = 3;
         private const System.String numbers = "+-0123456789";
-        private const System.String modifiers = "%ADFRST";
+        private const System.String modifiers = "%ADFRST~";
         private Zenletia.Kablok.Runtime.io.PushbackReader controlstrReader = null;
         
         public FormatTokenizer(System.String input, Flowable exp)
@@ -253,6 +253,11 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                                     case 'T': 
                                         done = true;
                                         fillToken(token, FormatToken.T, has_at_modifier, has_colon_modifier, tempparams);
+                                        break;
+                                    
+                                    case '~': 
+                                        done = true;
+                                        fillToken(token, "~");
                                         break;
                                     
                                     default: 

@@ -2128,7 +2128,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			/// variable. Also checks that the format token is well
 			/// constructed and if not raises an exception
 			/// </param>
-			private void tokenD(System.Text.StringBuilder result, double argument, FormatToken token, Flowable exp)
+			private void tokenD(System.Text.StringBuilder result, long argument, FormatToken token, Flowable exp)
 			{
 				int colnum = 0;
 				char padchar = ' ';
@@ -2323,6 +2323,8 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 							temp += "0";
                         }
 					}
+					else
+						temp = scaled.ToString("F" + colreq, System.Globalization.CultureInfo.InvariantCulture);
 				}
                 else
                 {
