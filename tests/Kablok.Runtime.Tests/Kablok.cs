@@ -1,6 +1,12 @@
 using System;
 using System.IO;
 using Xunit;
+using Zenletia.Kablok.Runtime.evaluator;
+using Zenletia.Kablok.Runtime.evaluator.streams;
+using Zenletia.Kablok.Runtime.parser;
+using Zenletia.Kablok.Runtime.parser.sexpressions.atoms;
+using Zenletia.Kablok.Runtime.parser.sexpressions.compounds;
+using Zenletia.Kablok.Runtime.utils;
 using Zenletia.Kablok.Start;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -62,6 +68,33 @@ namespace Zenletia.Kablok.Runtime.Tests
 			String path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".k");
 			File.WriteAllText(path, text);
 			return path;
+		}
+	}
+
+	/// <summary> A compiled module's view of the runtime: its own globals, bindings made from C#, and Kablok source evaluated in them </summary>
+	public class Module : MainBase
+	{
+		public Module()
+		{
+			Globals g = new Globals();
+			g.reinitializeKablok();
+			initialize(g.THE_USER_ENVIRONMENT, g);
+		}
+
+		public override Flowable mainmethod(SegmentAtom s)
+		{
+			return Compound.nil;
+		}
+
+		public Module define(String name, Flowable value)
+		{
+			env.addBinding(SymbolTable.getSymbol(name), value);
+			return this;
+		}
+
+		public String Eval(String expression)
+		{
+			return evaluateToStr(expression);
 		}
 	}
 }

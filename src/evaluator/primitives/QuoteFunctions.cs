@@ -175,7 +175,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 
 			while (param != Compound.nil)
 			{
-				if (param.getCar() is Compound)
+				if (param.getCar() is Compound && param.getCar() != Compound.nil)
 				{
 					retThing = new ListAtom(quoteCompound((Compound) param.getCar(), globals), retThing);
 				}

@@ -511,7 +511,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 							return result;
 						}
 					}
-					if (args.getCar() == result)
+					if (args.getCar().eq(result))
 					{
 						return result;
 					}
@@ -547,7 +547,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 							return result;
 						}
 					}
-					if (args.getCar() == result)
+					if (args.getCar().eql(result))
 					{
 						return result;
 					}

@@ -49,7 +49,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
             }
             public override int GetHashCode()
             {
-                int hash = this.key.GetHashCode();
+                Sexp hashed = this.key.typedExpressionp() ? this.key.getExpression() : this.key;
+                int hash = hashed is RealNumberAtom ? ((RealNumberAtom) hashed).doubleValue().GetHashCode() : hashed.GetHashCode();
                 return hash;
             }
             public override string ToString()
@@ -118,9 +119,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         }
         public virtual Sexp get(Sexp key)
         {
-            tmpKey.setKey(key);
-            tmpKey.setCompID(this.compID);
-            return (Sexp) this.hashTable[tmpKey];
+            return (Sexp) this.hashTable[new KeyObject(key, this.compID)];
         }
         public virtual Sexp remove(Sexp key)
         {

@@ -77,7 +77,9 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         }
         public virtual Kvector getCopy()
         {
-            return (Kvector) this.MemberwiseClone();
+            Kvector copy = (Kvector) this.MemberwiseClone();
+            copy.data = (Sexp[]) this.data.Clone();
+            return copy;
         }
 
         public override Sexp getExpression()

@@ -37,7 +37,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
         public virtual string getName()
         {
-            return "UNKNOWN";
+            return name;
         }
 
         [System.Diagnostics.DebuggerHidden]
