@@ -516,7 +516,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 				from = from.getCdr();
 			} while (from != this.segEnd);
 
-			return new SegmentAtom(result, (Compound) Compound.nil);
+			return new SegmentAtom(result.nreverse(), (Compound) Compound.nil);
 		}
 
 		public override String ToString()

@@ -109,7 +109,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.environments
 		/// the interesting side-effect that it will change the orginal Frame.</summary>
 		public override Frame addBinding(Binding binding)
 		{
-			bindings.Add(binding.symbol.getName(),binding);
+			bindings[binding.symbol.getName()] = binding;
 			return this;
 		}
 		
@@ -298,7 +298,8 @@ namespace Zenletia.Kablok.Runtime.evaluator.environments
 			HashFrame hf = new HashFrame(b);
 			while (pf != nil)
 			{
-				hf.addBinding(pf.binding);
+				if (hf.getBinding(pf.binding.symbol) == null)
+					hf.addBinding(pf.binding);
 				pf = pf.next;
 			}
 			return hf;

@@ -408,7 +408,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
                 else if (this.cdr is ClosureAtom)
                 {
                     ClosureAtom closure = (ClosureAtom)cdr;
-                    return new KStream(this.car, (Forzable)closure.apply(Compound.nil, KStream.theEmptyStream, globals));
+                    Sexp tmp = (Sexp)closure.apply(Compound.nil, KStream.theEmptyStream, globals);
+                    return tmp != Compound.nil ? new KStream(this.car, new KonsToStreamFunction((ListAtom)tmp, globals)) : new KStream(this.car, KStream.theEmptyStream);
 
                 }
                 else

@@ -158,7 +158,8 @@ namespace Zenletia.Kablok.Runtime.evaluator.environments {
             if (this.frame is PairFrame) {
                 HashFrame frame = new HashFrame();
                 for (PairFrame frame2 = (PairFrame) this.frame; frame2 != PairFrame.nil; frame2 = frame2.getNext()) {
-                    frame.addBinding(frame2.getFirst());
+                    if (frame.getBinding(frame2.getFirst().symbol) == null)
+                        frame.addBinding(frame2.getFirst());
                 }
                 this.frame = frame;
             }

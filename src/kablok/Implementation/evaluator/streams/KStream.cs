@@ -115,6 +115,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.streams {
                 while (!args.isSingletonStream()) {
                     if (s1 == theEmptyStream) {
                         args = args.tail();
+                        s1 = apply((Flowable)args.getHead(), exp, globals);
                     } else {
                         return s1.interleave(new ApplyingPromise2(this, args.tail(), exp, globals));
                     }

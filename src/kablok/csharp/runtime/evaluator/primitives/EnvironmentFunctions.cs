@@ -199,7 +199,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                 }
                 else
                 {
-                    throw new InvalidParameterTypeException(exp, args);
+                    throw new InvalidParameterTypeException(exp, arg);
                 }
                 return Globals.TRUE;
             }

@@ -91,7 +91,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				{
 					throw new PrimitiveFunctionException("3200", new System.Object[]{args.getCar()}, true);
 				}
-				return thelist.getCar();
+				return thelist;
 			}
 			else if (args.getCar() == Compound.nil)
 			{
@@ -224,7 +224,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 							for (scan = ((SegmentAtom) args.getCdr().getCar()).getStart(), end = ((SegmentAtom) args.getCdr().getCar()).getEnd(); (pos != 0) && (scan != end); scan = scan.getCdr(), pos--)
 							{
 							}
-							if (pos == 0)
+							if (pos == 0 && scan != end)
 							{
 								return scan.getCar();
 							}
@@ -259,7 +259,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			public override Flowable apply(Compound args, Flowable exp)
 			{
                 if (args.getCar() is SegmentAtom)
-                    return ((SegmentAtom)args.getCar()).getStart().getCar();
+                    return ((SegmentAtom)args.getCar()).getStart() == ((SegmentAtom)args.getCar()).getEnd() ? Compound.nil : ((SegmentAtom)args.getCar()).getStart().getCar();
                 else
                     throw new InvalidParameterTypeException(exp, args.getCar());
 			}
@@ -694,7 +694,10 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                         // given that it often returns a segment), we should cross the initial result with the 
                         // mapleft/observe recursion.
                         
-                        return result2.cross(new MapInternalFunc(), this.fmap(funct, l.getCdr()));
+                        Flowable crossed = result2.cross(new MapInternalFunc(), this.fmap(funct, l.getCdr()));
+                        for (; result != Compound.nil; result = ((Compound) result).getCdr())
+                            crossed = ((Compound) result).getCar().cross(new MapInternalFunc(), crossed);
+                        return crossed;
 
                     }
                     if (l.getCdr() == Compound.nil)
@@ -758,7 +761,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 						if (seg is SegmentAtom)
 						{
 							Compound scan = ((SegmentAtom) seg).getStart();
-							for (; p > 0 && scan != Compound.nil; p--, scan = scan.getCdr())
+							for (; p > 0 && scan != ((SegmentAtom) seg).getEnd(); p--, scan = scan.getCdr())
 							{
 							}
 							return new SegmentAtom(scan, ((SegmentAtom) seg).getEnd());
@@ -1004,7 +1007,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				{
 					if (args.getCdr().getCar() is SegmentAtom)
 					{
-						Compound acc = ((SegmentAtom) args.getCdr().getCar()).getStart().getCopy();
+						Compound acc = ((SegmentAtom) args.getCdr().getCar()).getCopy().getStart();
 						Compound seg1 = ((SegmentAtom) args.getCar()).getStart();
 						Compound end = ((SegmentAtom) args.getCar()).getEnd();
 						SegmentAtom seg2 = (SegmentAtom) args.getCdr().getCar();
@@ -1206,7 +1209,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 						for (; !isSegmentSuffix(minuend, minuendEnd, subtrahend, subtrahendEnd); minuend = minuend.getCdr())
 						{
 							if (minuend.eq(minuendEnd))
-								throw new InvalidParameterValueException(minuendEnd, exp);
+								throw new InvalidParameterValueException(args.getCdr().getCar(), exp);
 						}
 						return new SegmentAtom(((SegmentAtom) args.getCar()).getStart(), minuend);
 					}
