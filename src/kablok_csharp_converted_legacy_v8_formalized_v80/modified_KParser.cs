@@ -45,6 +45,8 @@ namespace Zenletia.Kablok.Runtime.parser
             bool appendWasUsed = false;
 
             Token token = st.nextToken();
+			while (token.tag == TokenConstants.START_TAG || token.tag == TokenConstants.COMPLEX_START_TAG)
+				token = st.nextToken();
 			if (token.tag == TokenConstants.__EOF)
 				throw new UnexpectedEOFException(st.getReader(), st.getFileName());
 			do
@@ -125,6 +127,14 @@ namespace Zenletia.Kablok.Runtime.parser
 				case TokenConstants.QCHAR_CONSTANT:
 					quoteCharacter(stack, token);
 					break;
+				case TokenConstants.QFEATURE_START_TAG:
+				case TokenConstants.NFEATURE_START_TAG:
+					bool isPlus = token.tag == TokenConstants.QFEATURE_START_TAG;
+					Sexp feature = parse();
+					bool yesorno = feature is Compound && feature != Compound.nil ? evaluateFeatureExpression((Compound) feature) : searchFeature(feature);
+					if (yesorno != isPlus)
+						processBackQuote(new KStack(), backquote);
+					break;
 
 				}
 
@@ -175,16 +185,24 @@ namespace Zenletia.Kablok.Runtime.parser
 				while (stack.Peek() != SymbolTable.LEFT_PARENTHESIS && stack.Peek() != SymbolTable.LEFT_BRACKET) {
 					Sexp e = (Sexp)stack.Pop(); 
 					if (e == (object) (SymbolTable.QLEFT_PARENTHESIS)) {
-						l = new Compound(l, Compound.nil);
+						l = new Compound(closeList(l), Compound.nil);
 					} else {
 						l = new Compound(e, l);
 					}
 				}
 				stack.Pop();
-				stack.Push(l);
+				stack.Push(closeList(l));
 				depth--;
 			}
 			return depth;
+		}
+
+		/// <summary> A (list* X) with one argument, as ,@ leaves it, is X alone </summary>
+		private static Sexp closeList(Compound l)
+		{
+			if (l.getCar() == SymbolTable.LISTT && l.getCdr() != Compound.nil && l.getCdr().getCdr() == Compound.nil)
+				return l.getCdr().getCar();
+			return l;
 		}
 
         protected virtual int processClobberComma(KStack stack, int depth, bool backquote) 
@@ -274,7 +292,8 @@ namespace Zenletia.Kablok.Runtime.parser
 
         protected virtual void quoteRNUMBER(KStack stack, Token token)
         {
-            stack.Push(quoteSexp(new RationalAtom(token.nvalue, token.nvalue2)));
+            RationalAtom r = new RationalAtom(token.nvalue, token.nvalue2);
+            stack.Push(quoteSexp(r.denom() == 1 ? (Sexp) new IntegerAtom(r.num()) : r));
         }
 
         protected virtual void quoteBooleanConstant(KStack stack, bool thevalue)
@@ -413,8 +432,8 @@ namespace Zenletia.Kablok.Runtime.parser
 			if (expcondition == null)
 				throw new UnexpectedEOFException(st.getReader(), st.getFileName());
 			bool yesorno;
-			if (condition is TypedExpression) {
-				yesorno = evaluateFeatureExpression((TypedExpression) condition);
+			if (condition is Compound && condition != Compound.nil) {
+				yesorno = evaluateFeatureExpression((Compound) condition);
 			}else {
 				yesorno = searchFeature(condition);
 			}
@@ -450,15 +469,15 @@ namespace Zenletia.Kablok.Runtime.parser
 			return its;
 		}
 
-        protected virtual bool evaluateFeatureExpression(TypedExpression ccondition) 
+        protected virtual bool evaluateFeatureExpression(Compound ccondition) 
         {
 			
-			Compound e1 = (Compound) ccondition.access(SymbolTable.EXPR);
+			Compound e1 = ccondition;
 			if (e1.getCar().ToString().Equals("and")) {
 				e1 = e1.getCdr();
 				while (e1 != Compound.nil) {
-					if (e1.getCar() is TypedExpression) {
-						if (!evaluateFeatureExpression((TypedExpression) e1.getCar()))
+					if (e1.getCar() is Compound && e1.getCar() != Compound.nil) {
+						if (!evaluateFeatureExpression((Compound) e1.getCar()))
 							return false;
 					} else {
 						if (!searchFeature(e1.getCar()))
@@ -474,8 +493,8 @@ namespace Zenletia.Kablok.Runtime.parser
 				bool its = false;
 				e1 = e1.getCdr();
 				while (e1 != Compound.nil) {
-					if (e1.getCar() is TypedExpression) {
-						its = its || evaluateFeatureExpression((TypedExpression) e1.getCar());
+					if (e1.getCar() is Compound && e1.getCar() != Compound.nil) {
+						its = its || evaluateFeatureExpression((Compound) e1.getCar());
 					} else {
 						its = its || searchFeature(e1.getCar());
 					}
@@ -486,8 +505,8 @@ namespace Zenletia.Kablok.Runtime.parser
 				
 			}else if(e1.getCar().ToString().Equals("not")) {
 				Sexp arg = e1.getCdr().getCar();
-				if (e1.getCdr().getCar() is TypedExpression) {
-					return !evaluateFeatureExpression((TypedExpression) arg);
+				if (arg is Compound && arg != Compound.nil) {
+					return !evaluateFeatureExpression((Compound) arg);
 				} else {
 					return !searchFeature(arg);
 				}	

@@ -571,7 +571,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
 						{
 							the_char = NumericUtils.parseInt(unicode_value.ToString(), 16);
 						}
-						catch (System.ArithmeticException)
+						catch (NumericException)
 						{
 							throw new IncorrectNumericFormatException(unicode_value.ToString(), theReader, this.fileName);
 						}
@@ -657,7 +657,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
                 case '|':
                     token.tag = Token.BLOCK_COMMENT;
                     readBlockComment();
-                    return false;
+                    return true;
                 default:
                     token.tag = Token.NONE;
                     throw new InvalidMacroCharException(temp,theReader, this.fileName);

@@ -42,7 +42,7 @@ namespace Zenletia.Kablok.Runtime.io
 				lastChar = reader.Read();
 				if (lastChar == '\r')
 				{
-					lastChar = reader.Read();
+					lastChar = reader.Peek() == '\n' ? reader.Read() : '\n';
 					// Note: Per the Read() semantics, it is never valid to return '\r'
 					// as this read'er output.  We have internalized the '\r' only to
 					// we don't get tricked into a '\n' on the next Read() method.
