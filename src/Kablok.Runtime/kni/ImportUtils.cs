@@ -430,6 +430,7 @@ namespace Zenletia.Kablok.Runtime.kni
 		public static Type getNativeType(string clase)
 		{
 			Type theType = null;
+			string fullName = clase;
 			// miramos en nuestra cache de clases
 			theType = (Type)typeCache.get(clase);
 			if( theType != null ) return theType;
@@ -472,7 +473,7 @@ namespace Zenletia.Kablok.Runtime.kni
 				theType = Type.GetType(clase);
 			}
 			// Lo añadimos a la cache si lo encontramos...
-			if(theType != null) typeCache.add(clase,theType);
+			if(theType != null) typeCache.add(fullName,theType);
 
 			return theType;
 		}

@@ -56,13 +56,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                    if (args.getCar() is StringAtom)
                    {
                         Stream stream = GetResourceStream(((StringAtom)args.getCar()).toUnquotedString());
-                        StringBuilder builder = new StringBuilder();
-                        int current;
-                        while ((current = stream.ReadByte()) != -1)
-                        {
-                             builder.Append((Char)current);
-                        }
-                        return new StringAtom(builder.ToString());
+                        return new StringAtom(new StreamReader(stream).ReadToEnd());
                    }
                    else
                    {

@@ -68,7 +68,7 @@ public class  Ifx2java
               { uint   _crc = i << 24;
               
                 for (uint   j = 8u; j > 0u; j--)
-                  _crc = ((_crc & 2147483648u) == 0u ? _crc << 1 ^ CRC32_POLY : _crc << 1);
+                  _crc = ((_crc & 2147483648u) != 0u ? _crc << 1 ^ CRC32_POLY : _crc << 1);
               
                 crc32_table[i] = _crc;
               }
@@ -146,10 +146,10 @@ public class  Ifx2java
           }
       
         public override Flowable  apply(Compound args, Flowable exp)
-          { if (!(args.getCar() is StringAtom) 
+          { if (!(args.getCar() is StringAtom 
                         && args.getCdr().getCar() is StringAtom 
                         && args.getCdr().getCdr().getCar() is StringAtom 
-                        && args.getCdr().getCar().toUnquotedString().Length == args.getCdr().getCdr().getCar().toUnquotedString().Length)
+                        && args.getCdr().getCar().toUnquotedString().Length == args.getCdr().getCdr().getCar().toUnquotedString().Length))
                 throw new InvalidParameterTypeException(exp, args.getCar());
           
           
@@ -162,7 +162,7 @@ public class  Ifx2java
             for (int   i = target.Length - 1; i >= 0; i--)
               { for (int   j = oldChars.Length - 1; j >= 0; j--)
                   if (target[i] == oldChars[j])
-                    target[i] = newChars[j];
+                    { target[i] = newChars[j]; break; }
               }
           
             return new StringAtom(target.ToString());

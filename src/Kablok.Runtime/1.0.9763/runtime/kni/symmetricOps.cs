@@ -28,7 +28,7 @@ namespace Zenletia.Kablok.Runtime.kni
         {
             Compound l=Compound.nil;
 			
-			for(int i=0;i<list.Length;i++)
+			for(int i=list.Length-1;i>=0;i--)
 				l = new Compound(list[i], l);
 			
 			return l;
@@ -62,13 +62,13 @@ namespace Zenletia.Kablok.Runtime.kni
         {
             Sexp l=Compound.nil;
 			
-			for(int i=0;i<list.Length;i++)
+			for(int i=list.Length-1;i>=0;i--)
 				l = new ListAtom(list[i], l);
 			
 			return l;
         }
         
-		public static ListAtom CollectionToHighLevelList(ICollection list)
+		public static Sexp CollectionToHighLevelList(ICollection list)
         {
             Sexp[] l=new Sexp[list.Count];
             IEnumerator enumerator=list.GetEnumerator();
@@ -77,7 +77,7 @@ namespace Zenletia.Kablok.Runtime.kni
                 enumerator.MoveNext();
                 l[i]=(Sexp)enumerator.Current;
             }
-            return (ListAtom)arrayToHighLevelList(l);
+            return arrayToHighLevelList(l);
         }
 
 		public static Hashtable khashToHashMap(Khash hash) 
@@ -87,7 +87,10 @@ namespace Zenletia.Kablok.Runtime.kni
 
 		public static Khash HashMapToKHash(Hashtable hash, int compId) 
 		{
-			return new Khash(hash,compId);
+			Khash khash = new Khash(compId);
+			foreach (DictionaryEntry entry in hash)
+				khash.put(entry.Key is Khash.KeyObject ? ((Khash.KeyObject) entry.Key).key : (Sexp) entry.Key, (Sexp) entry.Value);
+			return khash;
 		}
 
 		public static Sexp[] kvectorToarray(Kvector vector) 

@@ -134,7 +134,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				catch (System.ArgumentException e)
 				{
 					string id = "3465";
-					object[] theParameters = new object[]{((StringAtom) filetype).toUnquotedString(), exp};
+					object[] theParameters = new object[]{filetype.toUnquotedString(), exp};
 					throw new IOPortException(id, theParameters, true);
 				}
 				catch
@@ -226,7 +226,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				catch (System.ArgumentException e)
 				{
 					string id = "3465";
-					Object[] theParameters = new object[]{((StringAtom) filetype).toUnquotedString(), exp};
+					Object[] theParameters = new object[]{filetype.toUnquotedString(), exp};
 					throw new IOPortException(id, theParameters, true);
 				}
 				catch
@@ -558,7 +558,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				catch (System.ArgumentException e)
 				{
 					string id = "3465";
-					Object[] theParameters = new object[]{((StringAtom) filetype).toUnquotedString(), exp};
+					Object[] theParameters = new object[]{filetype.toUnquotedString(), exp};
 					throw new IOPortException(id, theParameters, true);
 				}
 				catch
@@ -661,7 +661,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				catch (System.ArgumentException e)
 				{
 					string id = "3465";
-					Object[] theParameters = new object[]{((StringAtom) filetype).toUnquotedString(), exp};
+					Object[] theParameters = new object[]{filetype.toUnquotedString(), exp};
 					throw new IOPortException(id, theParameters, true);
 				}
 				catch
@@ -1379,10 +1379,10 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				try
 				{
 					if (args.getCdr() == Compound.nil)
-						globals.CURRENT_OUTPUT_PORT.write(args.getCar().ToString());
+						globals.CURRENT_OUTPUT_PORT.write(args.getCar().toUnquotedString());
 					else
 					{
-						((PortAtom) args.getCdr().getCar()).write(args.getCar().ToString());
+						((PortAtom) args.getCdr().getCar()).write(args.getCar().toUnquotedString());
 					}
 				}
 				catch (System.IO.IOException e)
