@@ -68,7 +68,7 @@ namespace Zenletia.Kablok.Runtime.matcher
             {
                 Compound pair = (Compound)aSexp;
                 Sexp bindings = pair.getCar();
-                Flowable innerSolution = matcher.matchSchArgs.apply(patterns.next, expression, (Frame)pair.getCdr().getCar(), env, globals);
+                Flowable innerSolution = new MatchSchArgs().apply(patterns.next, expression, (Frame)pair.getCdr().getCar(), env, globals);
                 return innerSolution.map(new MatchSchStreamMapF1(bindings));
             }
         }

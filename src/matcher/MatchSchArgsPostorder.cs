@@ -58,7 +58,7 @@ namespace Zenletia.Kablok.Runtime.matcher
             {
                 Compound pair = (Compound)aSexp;
                 Sexp bindings = pair.getCar();
-                Flowable innerSolution = matcher.matchSchArgs.apply(patterns.next, expression, (Frame)pair.getCdr().getCar(), env, globals);
+                Flowable innerSolution = new MatchSchArgs().apply(patterns.next, expression, (Frame)pair.getCdr().getCar(), env, globals);
                 return innerSolution.map(new MatchSchStreamMapF1(bindings));
             }
         }
@@ -158,7 +158,7 @@ namespace Zenletia.Kablok.Runtime.matcher
                 }
                 ltree = ltree.getCdr();
                 if (ltree != Compound.nil) {
-                    return searchBranch(ltree, globals);
+                    return travelExpression(ltree, globals);
                 }
             }
             return KStream.theEmptyStream;

@@ -107,7 +107,7 @@ namespace Zenletia.Kablok.Runtime.matcher
 					aSexp = aSexp.getCdr();
 					if (aSexp != Compound.nil)
 					{
-						return searchBranch(aSexp, globals);
+						return travelExpression(aSexp, globals);
 					}
 					else
 					{
@@ -161,7 +161,7 @@ namespace Zenletia.Kablok.Runtime.matcher
 			{
 				Compound aCompound = (Compound) aSexp;
 				Sexp functor = aCompound.getCar();
-				Flowable os = this.matcher.matchSchArgs.apply(pms.next,x, (Frame) aCompound.getCdr().getCar(), e, globals);
+				Flowable os = new MatchSchArgs().apply(pms.next,x, (Frame) aCompound.getCdr().getCar(), e, globals);
 				os = os.map(new MatchSchStreamMapF1(functor));
 				return os;
 			}

@@ -202,7 +202,7 @@ namespace Zenletia.Kablok.Runtime.matcher
 		{
 			bool changed = false;
 			bool stop = false;
-			Compound newCompound = Compound.nil;
+			System.Collections.Stack newArguments = new System.Collections.Stack();
 			while (!stop)
 			{
 				if (l == Compound.nil)
@@ -220,14 +220,14 @@ namespace Zenletia.Kablok.Runtime.matcher
 					Flowable oneArg = keval(l.getCar(), toBeSubstituted, byArguments, env, globals);
 					if (oneArg == KStream.theEmptyStream)
 					{
-						break;
+						return KStream.theEmptyStream;
 					}
 					if (!oneArg.isSingletonStream() || l.getCar() != oneArg.getHead())
 					{
 						changed = true;
 					}
 					l = l.getCdr();
-					newCompound = new Compound((Sexp) oneArg, newCompound);
+					newArguments.Push(oneArg);
 				}
 			}
 			if (!changed)
@@ -237,10 +237,9 @@ namespace Zenletia.Kablok.Runtime.matcher
 			// Fold right over the evaluated arguments.
 			Flowable sStream = Compound.nil.toStream();
 			LOACons dt = new LOACons();
-			while (newCompound != Compound.nil)
+			while (newArguments.Count > 0)
 			{
-				sStream = newCompound.getCar().cross(dt, sStream);
-				newCompound = newCompound.getCdr();
+				sStream = ((Flowable) newArguments.Pop()).cross(dt, sStream);
 			}
 			return sStream;
 		}

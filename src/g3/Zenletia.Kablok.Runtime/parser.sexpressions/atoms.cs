@@ -739,7 +739,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
 		public override void  printObject(TextWriter port)
 		{
-			String result = expression.ToString();
+			String result = expression != null ? expression.ToString() : "<no-exp>";
 			port.Write('[');
 			if (result.Length > 1)
 				result = result.Substring(1, result.Length - 2);
@@ -767,7 +767,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
 		public override int GetHashCode()
 		{
-			return expression.GetHashCode();
+			return expression != null ? expression.GetHashCode() : 0;
 		}
 	}
 

@@ -22,7 +22,7 @@ namespace Zenletia.Kablok.Runtime.matcher
                     }
                     if (os.isSingletonStream())
                     {
-                        if (os.getHead().typedExpressionp())
+                        if (os.getHead() is TypedExpression)
                         {
                             Sexp head = fields.nth(end);
                             if (head is SymbolAtom)
@@ -46,7 +46,7 @@ namespace Zenletia.Kablok.Runtime.matcher
                     }
                     else
                     {
-                        return os.flatmap(new THEF2(fields, end + 1, x, f, e));
+                        return os.flatmap(new THEF2(fields, end, x, f, e));
                     }
                     end--;
                 }

@@ -122,6 +122,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 			Flowable v = match((Compound) args , env, globals);
 			if (v != KStream.theEmptyStream)
 			{
+				this.globals = globals;
 				return v.flatmap(new ApplyLambda2((Compound) args, this));
 			}
 			else
