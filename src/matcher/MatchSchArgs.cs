@@ -15,7 +15,6 @@ namespace Zenletia.Kablok.Runtime.matcher
     public class MatchSchArgs
     {
 
-        private MatchSchArgs matchSchArgs = null;
         private Flowable BINDS;
         private Flowable SCH_TMP;
 
@@ -33,9 +32,6 @@ namespace Zenletia.Kablok.Runtime.matcher
             Globals globals)
         {
             Flowable solution = null;
-            if (matchSchArgs == null) {
-                matchSchArgs = new MatchSchArgs();
-            }
             if (patterns.next != null) {
                 Flowable firstsolutions = startMatchesTree(patterns.thevalue, exp, frame, env, globals);
                 solution =

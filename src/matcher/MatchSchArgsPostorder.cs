@@ -11,16 +11,10 @@ namespace Zenletia.Kablok.Runtime.matcher
 {
     public class MatchSchArgsPostorder {
 
-        private MatchSchArgs matchSchArgs;
-
         private Compound matchedExpressions;
         private Frame mtFrame;
         private Environment mtEnv;
         private SchMatcherFunc mtPattern;
-
-        public MatchSchArgsPostorder() {
-            matchSchArgs = new MatchSchArgs();
-        }
 
         public virtual Flowable apply(SchMatcherFuncList patterns, Sexp exp, Frame frame, Environment env,
             Globals globals) {

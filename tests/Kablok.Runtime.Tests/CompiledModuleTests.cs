@@ -93,7 +93,7 @@ namespace Zenletia.Kablok.Runtime.Tests
 			ifinternalfunction test = new ifinternalfunction(1, 2, m, null, m.getGlobals());
 			Assert.Equal("\"then\" \"else\" \"then\" \"else\"", S(test.apply(new IntegerAtom(1))) + " " + S(test.apply(Globals.FALSE)) + " " + S(m.evaluate("(fork (list 1 #f))").flatmap(test)));
 			Assert.Contains("#3180", Assert.ThrowsAny<Exception>(() => test.apply(Sym("x"))).Message);
-			Assert.Equal("\"5:s:x\"", S(new GenericInternalFunction(m, 5, new object[] { "s" }).apply(Sym("x"))) );
+			Assert.Equal("\"5:s:x\"", S(new GenericInternalFunction(m, 5, new object[] { "s" }).apply(Sym("x"))));
 			Assert.Equal("\"6:s:\"", S(new GenericPromise(m, 6, new object[] { "s" }).force()));
 			GenerateAllAppsCall plus = new GenerateAllAppsCall(m.evaluate("+"), m.getGlobals());
 			Assert.Equal("3 11", S(plus.apply(new KParser(m.getGlobals()).parse("(1 2)"))) + " " + S(plus.apply(new KParser(m.getGlobals()).parse("(5 6)"))));

@@ -5,10 +5,12 @@ using Xunit;
 using Zenletia.Kablok.Runtime.evaluator;
 using Zenletia.Kablok.Runtime.evaluator.streams;
 using Zenletia.Kablok.Runtime.kni;
+using Zenletia.Kablok.Runtime.parser;
 using Zenletia.Kablok.Runtime.parser.sexpressions;
 using Zenletia.Kablok.Runtime.parser.sexpressions.atoms;
 using Zenletia.Kablok.Runtime.parser.sexpressions.compounds;
 using Zenletia.Kablok.Runtime.utils;
+using Environment = Zenletia.Kablok.Runtime.evaluator.environments.Environment;
 
 namespace Zenletia.Kablok.Runtime.Tests.Compiled
 {
@@ -32,14 +34,10 @@ namespace Zenletia.Kablok.Runtime.Tests
 			public Writer() : base("writer", null) { }
 			public override Flowable apply(Compound args, Flowable exp, Globals globals)
 			{
-				Sexp port = args.getCar();
-				foreach (String call in new String[] { "write \"w\"", "display \" \"", "display 42", "newline", "write-char #\\z" })
-				{
-					String[] parts = call.Split(' ', 2);
-					Sexp value = (Sexp) new Module().evaluate(parts.Length > 1 ? parts[1] : "nil");
-					Compound arguments = parts.Length > 1 ? new Compound(value, new Compound(port, Compound.nil)) : new Compound(port, Compound.nil);
-					globals.THE_SYSTEM_ENVIRONMENT.getValue(parts[0]).apply(arguments, exp, globals);
-				}
+				Environment body = new Environment(globals.THE_USER_ENVIRONMENT);
+				body.addBinding(SymbolTable.getSymbol("port"), args.getCar());
+				foreach (String call in new String[] { "(write \"w\" port)", "(display \" \" port)", "(display 42 port)", "(newline port)", "(write-char #\\z port)" })
+					new KParser(globals).parse(call).evaluate(body, globals);
 				return Globals.TRUE;
 			}
 		}
@@ -126,7 +124,7 @@ namespace Zenletia.Kablok.Runtime.Tests
 		public void ImportUtilsFindsAndWraps()
 		{
 			Type math = ImportUtils.getType("System.Math");
-			Assert.Equal(7, math.GetMethod("Max", new Type[] { typeof(int), typeof(int) }) == ImportUtils.getMethod(math, "Max(int,int)", null) ? 7 : 0);
+			Assert.Same(math.GetMethod("Max", new Type[] { typeof(int), typeof(int) }), ImportUtils.getMethod(math, "Max(int,int)", null));
 			Assert.Equal("5", ImportUtils.wrapObject(5).ToString());
 			Assert.Equal("\"s\"", ImportUtils.wrapObject("s").ToString());
 			Assert.Equal(3, ImportUtils.unWrapAsInt(new IntegerAtom(3)));

@@ -1582,7 +1582,6 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                     throw new InvalidParameterTypeException(exp, args.getCar());
                 }
 
-                double radious = Math.Sqrt(real*real + img*img);
                 return new FloatAtom(Math.Atan2(img, real));
             }
 

@@ -14,15 +14,10 @@ namespace Zenletia.Kablok.Runtime.matcher
 {
 	public class MatchSchArgsPreorder
 	{
-		private MatchSchArgs matchSchArgs;
 		private Compound matchedExpressions;
 		private Frame    mtFrame;
 		private Environment mtEnv;
 		private SchMatcherFunc mtPattern;
-		public MatchSchArgsPreorder() : base()
-		{
-			matchSchArgs = new MatchSchArgs();
-		}
 
 		protected virtual bool isDescendable(Sexp tree, Globals globals)
 		{

@@ -86,7 +86,6 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         protected int compID;
         // this is where the hashtable is stored and manipulated
         public Hashtable hashTable;
-        private static KeyObject tmpKey = new KeyObject(null, 0);
         protected Khash()
         {
         }

@@ -26,7 +26,6 @@ namespace Zenletia.Kablok.Runtime.utils
 				numero = numero.Substring(1);
 				isNegative = true;
 			}
-			int cont = 0;
 			for (int i = numero.Length - 1; i >= 0; i--)
 			{
 				digit = System.Array.IndexOf((System.Array)symbols,numero[i]);

@@ -259,7 +259,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			public override Flowable apply(Compound args, Flowable exp)
 			{
                 if (args.getCar() is SegmentAtom)
-                    return ((SegmentAtom)args.getCar()).getStart() == ((SegmentAtom)args.getCar()).getEnd() ? Compound.nil : ((SegmentAtom)args.getCar()).getStart().getCar();
+                    return ((SegmentAtom)args.getCar()).isEmpty() ? Compound.nil : ((SegmentAtom)args.getCar()).getStart().getCar();
                 else
                     throw new InvalidParameterTypeException(exp, args.getCar());
 			}
