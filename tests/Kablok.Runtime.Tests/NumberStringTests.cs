@@ -53,6 +53,8 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Assert.StartsWith("#c(3.06", Kablok.Eval("(expt -1/4 1/2)"));
 			Assert.EndsWith(" 2.0)", Kablok.Eval("(sqrt (make-rectangular -4 0))"));
 			Assert.Equal("255", Kablok.Eval("(string->number \"FF\" 16)"));
+			Assert.Equal(new String[] { "7", "255", "3.141592653589793", "-1.5707963267948966" },
+				Kablok.Repl("(string->number \"+7\") (string->number \"+ff\" 16) (acos -1) (asin -1)"));
 		}
 
 		[Fact]
@@ -60,6 +62,7 @@ namespace Zenletia.Kablok.Runtime.Tests
 		{
 			Assert.Equal("#\\u012c #\\u000c #\\u00a0 #\\SPACE",
 				Kablok.Output("(write (integer->char 300)) (display \" \") (write (integer->char 12)) (display \" \") (write (integer->char 160)) (display \" \") (write #\\space)"));
+			Assert.Equal("#\\u0001 #\\u0100", Kablok.Output("(write (integer->char 1)) (display \" \") (write (integer->char 256))"));
 		}
 
 		[Fact]
@@ -67,6 +70,8 @@ namespace Zenletia.Kablok.Runtime.Tests
 		{
 			Assert.Equal(new String[] { "\"a~b\"", "\"123456789012345678\"", "\" 3.14\"", "\"1E+21\"" },
 				Kablok.Repl("(format nil \"a~~b\") (format nil \"~d\" 123456789012345678) (format nil \"~5,2f\" 3.14159) (format nil \"~f\" 1e21)"));
+			Assert.Contains("directive Q in", Kablok.Eval("(format nil \"~Q\" 1)"));
+			Assert.Contains("The argument 5 cannot be used here", Kablok.Eval("(format nil 5)"));
 		}
 	}
 }

@@ -252,7 +252,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
 		public virtual NumberAtom acos()
 		{
-			if (doubleValue() < 1.0 && doubleValue() > -1.0)
+			if (doubleValue() <= 1.0 && doubleValue() >= -1.0)
 			{
 				return new FloatAtom(Math.Acos(doubleValue()));
 			}
@@ -266,7 +266,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
 		public virtual NumberAtom asin()
 		{
-			if (doubleValue() < 1.0 && doubleValue() > -1.0)
+			if (doubleValue() <= 1.0 && doubleValue() >= -1.0)
 			{
 				return new FloatAtom(Math.Asin(doubleValue()));
 			}

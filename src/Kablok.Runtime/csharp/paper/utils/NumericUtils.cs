@@ -26,6 +26,10 @@ namespace Zenletia.Kablok.Runtime.utils
 				numero = numero.Substring(1);
 				isNegative = true;
 			}
+			else if (numero[0] == '+')
+			{
+				numero = numero.Substring(1);
+			}
 			for (int i = numero.Length - 1; i >= 0; i--)
 			{
 				digit = System.Array.IndexOf((System.Array)symbols,numero[i]);

@@ -92,7 +92,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
                         break;
                 }
             }
-            else if (thevalue <= 256)
+            else if (thevalue < 256 && thevalue > 31)
             {
                 port.Write(thevalue);
             }

@@ -267,7 +267,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                             }
                             else
                             {
-                                throw new Zenletia.Kablok.Runtime.exceptions.InvalidFormatTokenException((current_char == - 1)?("missing token after ~"):("" + current_char), expression);
+                                throw new Zenletia.Kablok.Runtime.exceptions.InvalidFormatTokenException((current_char == - 1)?("missing token after ~"):("" + (char) current_char), expression);
                             }
                         }
                         else if (current_char == '~')
