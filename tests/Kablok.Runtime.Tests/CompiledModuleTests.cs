@@ -307,6 +307,13 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Assert.Contains("<TD>outer</TD><TD>1</TD>", report);
 			Assert.Contains("<TD>inner</TD><TD>1</TD>", report);
 			Profiler.Activate();
+			Profiler.In("inner");
+			Profiler.Out("inner");
+			Profiler.End();
+			report = File.ReadAllText(html);
+			Assert.Contains("<TD>inner</TD><TD>1</TD>", report);
+			Assert.DoesNotContain("outer", report);
+			Profiler.Activate();
 			Profiler.Out("stray");
 			Profiler.End();
 			Assert.False(File.Exists(html));

@@ -58,6 +58,12 @@ namespace Zenletia.Kablok.Runtime.Tests
 			m.Eval("(maphash collect e)");
 			Assert.Contains("\"k\" [list 1]", collector.seen);
 			Assert.Contains("2 [list b]", collector.seen);
+			KStoredHash stored = new KStoredHash(Khash.EQUAL);
+			stored.put(new IntegerAtom(2), new IntegerAtom(20));
+			Assert.Equal("[segment [list* 2 20]]", m.define("s", stored).Eval("(hashtable->segment s)"));
+			m.Eval("(maphash collect s)");
+			Assert.Contains("2 20", collector.seen);
+			stored.clear();
 			Assert.Contains("#3005", Assert.ThrowsAny<Exception>(() => m.Eval("(maphash car e)")).Message);
 		}
 

@@ -116,8 +116,8 @@ namespace Zenletia.Kablok.Runtime.Tests
 			String ifx = "Zenletia.Kablok.Runtime.evaluator.primitives.Ifx2java+";
 			Assert.Equal(new String[] { "\"compute-crc32\"", "4236843288", "\"replace-char\"", "\"ba\"", "\"xxc\"", "\"message-to-log\"", "MESSAGE-TO-LOG: hi", "nil" },
 				Kablok.Repl("(register-primitive \"" + ifx + "ComputeCRC32\") (compute-crc32 \"123456789\") (register-primitive \"Kablok.Runtime:" + ifx + "ReplaceChar\") (replace-char \"ab\" \"ab\" \"ba\") (replace-char \"abc\" \"ab\" \"xx\") (register-primitive \"" + ifx + "MsgToLog\") (message-to-log \"hi\")"));
-			Assert.Equal(new String[] { "\"replace-char\"", "Evaluation error #3005: Wrong type of parameter in (replace-char \"abc\" \"ab\" \"x\"): \"abc\".", "Evaluation error #3005: Wrong type of parameter in (replace-char \"abc\" 5 \"b\"): \"abc\".", "External error #3425: External element not found: No.Such.Type." },
-				Kablok.Repl("(register-primitive \"" + ifx + "ReplaceChar\") (replace-char \"abc\" \"ab\" \"x\") (replace-char \"abc\" 5 \"b\") (register-primitive \"No.Such.Type\")"));
+			Assert.Equal(new String[] { "\"replace-char\"", "#t", "\"replace-char\"", "#t", "Evaluation error #3005: Wrong type of parameter in (replace-char \"abc\" \"ab\" \"x\"): \"abc\".", "Evaluation error #3005: Wrong type of parameter in (replace-char \"abc\" 5 \"b\"): \"abc\".", "External error #3425: External element not found: No.Such.Type." },
+				Kablok.Repl("(register-primitive \"" + ifx + "ReplaceChar\") (reset-user-environment! #t) (register-primitive \"" + ifx + "ReplaceChar\") (reset-user-environment!) (replace-char \"abc\" \"ab\" \"x\") (replace-char \"abc\" 5 \"b\") (register-primitive \"No.Such.Type\")"));
 		}
 
 		[Fact]

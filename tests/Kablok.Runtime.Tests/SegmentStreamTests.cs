@@ -80,6 +80,8 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Assert.Equal("[segment 1 2]", ((SegmentAtom) m.evaluate("sub")).getCopy().ToString());
 			Assert.Equal("(1 2)", SegmentFunctions.startOrList(new Compound((Sexp) m.evaluate("(list 1 2)"), Compound.nil)).ToString());
 			Assert.Contains("Invalid value [segment 5]", Assert.ThrowsAny<Exception>(() => m.Eval("(segment-difference (segment 1 2) (segment 5))")).Message);
+			Assert.Equal("[segment [list 1.0] [list 1.5] [list 2.0]]", m.Eval("(segment-iterate list 1 2 0.5)"));
+			Assert.Contains("The 2 segments given do not have the same length", Assert.ThrowsAny<Exception>(() => m.Eval("(map-segment list (segment 1 2) (segment 10))")).Message);
 		}
 
 		[Fact]

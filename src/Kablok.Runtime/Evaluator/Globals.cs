@@ -148,7 +148,7 @@ namespace Zenletia.Kablok.Runtime.evaluator
 				{
 					THE_SYSTEM_ENVIRONMENT.addBinding(SymbolTable.getSymbol(function.ToString()), new PrimitiveFunctionAtom(function));
 
-					EXTERNAL_PRIMITIVE_FUNCTIONS.Add(function.ToString(), function);
+					EXTERNAL_PRIMITIVE_FUNCTIONS[function.ToString()] = function;
 					return true;
 				}
 				else

@@ -19,6 +19,9 @@ namespace Zenletia.Kablok.Runtime.utils {
             _Watch = new Stopwatch();
             _Watch.Start();
             _Builder = new StringBuilder(4000);
+            _Data.Clear();
+            _Ticks.Clear();
+            _Counts.Clear();
             if (File.Exists(CSV_FILE)) {
                 File.Delete(CSV_FILE);
             }

@@ -206,7 +206,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				while (en.MoveNext())
 				{
 					var kv = (DictionaryEntry) en.Current;
-					result = new Compound(new ListAtom(((HashKeyObject) kv.Key).key, (Sexp) kv.Value), result);
+					result = new Compound(new ListAtom(((HashKeyObject) kv.Key).key, ((HashAtom) value).get(((HashKeyObject) kv.Key).key)), result);
 				}
 				return new SegmentAtom(result, (Compound) Compound.nil);
 			}
@@ -453,7 +453,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				while (etr.MoveNext())
 				{
 					var kvp = (DictionaryEntry) etr.Current;
-					aux.Add(kvp.Key, kvp.Value);
+					aux.Add(kvp.Key, ((HashAtom) args.getCdr().getCar()).get(((HashAtom.KeyObject) kvp.Key).key));
 				}
 				IEnumerator el = aux.GetEnumerator();
 				while (el.MoveNext())

@@ -890,6 +890,8 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 						}
 						Sexp proc = args.getCar();
 						RealNumberAtom first = (RealNumberAtom) ((RealNumberAtom) args.getCdr().getCar()).getCopy();
+						if (first is IntegerAtom && !(step is IntegerAtom))
+							first = new FloatAtom(first.doubleValue());
 						double last = ((RealNumberAtom) args.getCdr().getCdr().getCar()).doubleValue();
 						if ((last - first.doubleValue()) / step.doubleValue() + 1 <= 2147483647)
 						{
