@@ -372,6 +372,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 		public override NumberAtom pow(ComplexAtom power)
 		{
 			double localdouble = doubleValue();
+			if (localdouble < 0)
+				return complexToComplex(new ComplexAtom(new FloatAtom(localdouble), new FloatAtom(0)), power);
 			return new FloatAtom(System.Math.Pow(localdouble, power.real.doubleValue())).mul(
 				new ComplexAtom(new FloatAtom(System.Math.Cos(power.imaginary.doubleValue() * System.Math.Log(localdouble))), 
 				new FloatAtom(System.Math.Sin(power.imaginary.doubleValue() * System.Math.Log(localdouble)))));
@@ -430,8 +432,9 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 				localdouble *= 10;
 				denom *= 10;
 			}
-			this.denominator = denom;
-			this.numerator = (long) localdouble;
+			RationalAtom reduced = new RationalAtom((long) localdouble, denom);
+			this.denominator = reduced.denominator;
+			this.numerator = reduced.numerator;
 		}  
 	}
 

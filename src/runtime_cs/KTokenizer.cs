@@ -467,6 +467,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
 				if (index > 0 && //not at position 0
 					index < (token.thevalue.Length - 1) && //not last position
 					index == token.thevalue.LastIndexOf('/') && //no other '/'
+					Char.IsDigit(token.thevalue[index - 1]) && Char.IsDigit(token.thevalue[token.thevalue.Length - 1]) && //digits on both sides
 					this.allDigitsButOne(token.thevalue, index)) 
 				{
 					token.tag = Token.RNUMBER;
@@ -482,7 +483,12 @@ namespace Zenletia.Kablok.Runtime.tokenizer
 			else if (isInteger)
 			{
 				token.tag = Token.NUMBER;
+                try{
                 token.nvalue = (long)long.Parse(token.thevalue, System.Globalization.CultureInfo.InvariantCulture);
+                } catch (System.OverflowException)
+                {
+                    throw new IncorrectNumericFormatException(token.thevalue, theReader, this.fileName);
+                }
 			}
             else if (token.thevalue.EndsWith("."))
             {
@@ -761,6 +767,11 @@ namespace Zenletia.Kablok.Runtime.tokenizer
                     if (temp == '#')
                     {
                         finished = true;
+                    }
+                    else if (temp == '|')
+                    {
+                        theReader.unread(temp);
+                        continue;
                     }
                     else if (temp == -1)
                     {

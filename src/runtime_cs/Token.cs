@@ -121,6 +121,10 @@ namespace Zenletia.Kablok.Runtime.tokenizer
 					output.Write("CONDITIONAL_PLUS");
 					break;
 
+				case CONDITIONAL_MINUS: 
+					output.Write("CONDITIONAL_MINUS");
+					break;
+
 				case TRUE_CONSTANT: 
 					output.Write("TRUE_CONSTANT");
 					break;
@@ -137,6 +141,10 @@ namespace Zenletia.Kablok.Runtime.tokenizer
 					output.Write("FPNUMBER");
 					break;
 
+				case RNUMBER: 
+					output.Write("RNUMBER");
+					break;
+
                 case FUNCTION : 
                     output.Write("FUNCION");
                     break;
@@ -147,6 +155,18 @@ namespace Zenletia.Kablok.Runtime.tokenizer
                 case RIGHT_KEY:
                     output.Write("RIGHT_KEY");
                     break;
+                case VECTOR_CONSTRUCTOR:
+                    output.Write("VECTOR_CONSTRUCTOR");
+                    break;
+                case COMPLEX_CONSTRUCTOR:
+                    output.Write("COMPLEX_CONSTRUCTOR");
+                    break;
+                case LINE_COMMENT:
+                    output.Write("LINE_COMMENT");
+                    break;
+                case BLOCK_COMMENT:
+                    output.Write("BLOCK_COMMENT");
+                    break;
 			}
 			output.Write(" = " + thevalue + "\n");
 		}
@@ -156,6 +176,8 @@ namespace Zenletia.Kablok.Runtime.tokenizer
 			//  - normal
 			//  - case insensitive
 
+            if (this.tag != t.tag)
+                return false;
             if (this.tag == STRING)
                 return t.thevalue.Equals(this.thevalue);
             else

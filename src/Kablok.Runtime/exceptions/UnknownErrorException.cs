@@ -16,7 +16,7 @@ namespace Zenletia.Kablok.Runtime.exceptions
             {
                 if (fileName == null)
                     return MessageStrings.getString("ErrorKey") + ": " + key;
-                return MessageStrings.getString("ErrorKey") + ": " + key;
+                return MessageStrings.getString("ErrorKey") + ": " + key + ' ' + formatLocation();
             }
         }
         public UnknownErrorException(System.String message):base(message)

@@ -39,7 +39,7 @@ namespace Zenletia.Kablok.Runtime.kni
 			if( obj is char)                                      
 				return new CharacterAtom( (char)obj );
 			if( obj is decimal)              
-				return new IntegerAtom( (long)(System.Decimal)obj );
+				return ((System.Decimal)obj % 1 == 0) ? (Sexp) new IntegerAtom( (long)(System.Decimal)obj ) : new FloatAtom( (double)(System.Decimal)obj );
 			if( obj is double)               
 				return new FloatAtom( (double)obj );
 			if( obj is float)                       
@@ -147,6 +147,8 @@ namespace Zenletia.Kablok.Runtime.kni
 			return (double) unWrapKablokFloat( obj , "double" );
 		}
 		public static decimal unWrapAsDecimal( Flowable obj) {
+			if( !(obj is IntegerAtom) )
+				return (decimal) unWrapKablokFloat( obj , "decimal" );
 			return (decimal) unWrapKablokInteger( obj , "decimal" );
 		}	
 		public static object unWrapAsObject( Flowable obj) {
@@ -495,6 +497,8 @@ namespace Zenletia.Kablok.Runtime.kni
 			catch(AmbiguousMatchException ame) {
 				throw new Exception( "field "+fieldName+" not found : "+ ame);
 			}
+			if( newMethod == null )
+				throw new ExternalErrorException("3425",new object[]{"field "+ fieldName +" not found"});
 			return new object[]{fieldName,newMethod}; 
 		}
 		public static ArrayList getFields(Compound symbols , Compound access , Type clase) 

@@ -75,7 +75,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
             if ( ols is Atom && !ols.typedExpressionp()){
                 return ols;
             }
-            Compound l = (Compound)reduceTosealedExpression(ols);
+            Compound l = reduceTosealedExpression(ols) as Compound ?? Compound.nil;
             Sexp next;
             Compound result = Compound.nil;
             while (l != Compound.nil) {
@@ -182,15 +182,18 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
             }
             
             //Simplify Args.
-            map = (Sexp)simplifyListOfArguments(false, ((Compound)expression).getCdr(), map, env, exp);
+            Flowable args = simplifyListOfArguments(false, ((Compound)expression).getCdr(), map, env, exp);
 
-            if (map == SymbolTable.KABLOK_SYSTEM_INDICATOR) {
+            if (args == KStream.theEmptyStream) {
+                return args;
+            }
+            if (args == SymbolTable.KABLOK_SYSTEM_INDICATOR) {
                 if (fset.isSingletonStream() && fset.getHead().eq(functor)){
                     return expression;
                 }
                 return fset.apply(((Compound)expression).getCdr(), exp, globals);
             }
-            return fset.apply((Flowable)map, exp, globals);
+            return fset.apply(args, exp, globals);
         }
         
         private Flowable simplifyListOfArguments(bool changedp, Flowable l, Sexp map, evaluator.environments.Environment env, Flowable exp) {
@@ -202,7 +205,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
                 
                 Flowable r = simplifying(((Compound)l).getCar(), map, env, exp);
                 if (r == KStream.theEmptyStream) {
-                    break;
+                    return r;
                 } else if (!r.isSingletonStream() || !(((Compound)l).getCar()).eq(r.getHead())){
                     changedp = true;
                 }

@@ -339,7 +339,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.environments
 		public override Zenletia.Kablok.Runtime.evaluator.streams.Flowable getValue( Zenletia.Kablok.Runtime.parser.sexpressions.atoms.SymbolAtom s)
 		{
 			for (PairFrame bl = this; bl != nil; bl = bl.next)
-				if (bl.binding.symbol == s) 
+				if (bl.binding.symbol.Equals(s)) 
 					return bl.binding.thevalue;
 			return null;
 		}
@@ -427,9 +427,13 @@ namespace Zenletia.Kablok.Runtime.evaluator.environments
 		{
 			PairFrame res = nil;
 			for (PairFrame pf1 = this; pf1 != nil; pf1 = pf1.next)
-				for (PairFrame pf2 = f; pf2 != nil; pf2 = pf2.next)
-					if (pf1.binding.eq(pf2.binding))
-						res = (PairFrame) res.addBinding(pf1.binding);
+			{
+				PairFrame pf2 = f;
+				while (pf2 != nil && !pf1.binding.eq(pf2.binding))
+					pf2 = pf2.next;
+				if (pf2 == nil)
+					res = (PairFrame) res.addBinding(pf1.binding);
+			}
 			return res;
 		}
 
@@ -468,6 +472,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.environments
 				// Compare the bindings in the two frames
 				PairFrame pf1 = this;
 				PairFrame pf2 = (PairFrame) eqto;
+				if (pf1 == nil || pf2 == nil) return false;
 				bool same = true;
 				bool sameValue = true;
 				while (same && sameValue != false)

@@ -56,7 +56,8 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                    if (args.getCar() is StringAtom)
                    {
                         Stream stream = GetResourceStream(((StringAtom)args.getCar()).toUnquotedString());
-                        return new StringAtom(new StreamReader(stream).ReadToEnd());
+                        using (StreamReader reader = new StreamReader(stream))
+                             return new StringAtom(reader.ReadToEnd());
                    }
                    else
                    {

@@ -596,16 +596,16 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 			double x = real.doubleValue();
 			double y = imaginary.doubleValue();
 			if (x < 0.0 && y < 0.0)
-				return Math.Atan(y / x) + System.Math.PI;
+				return Math.Atan(y / x) - System.Math.PI;
 
 			if (x == 0.0 && y > 0.0)
 				return System.Math.PI / 2.0;
 
 			if (x == 0.0 && y < 0.0)
-				return 1.5 * System.Math.PI;
+				return -System.Math.PI / 2.0;
 			
 			if (x > 0.0 && y < 0.0)
-				return (System.Math.PI * 2.0) + Math.Atan(y / x);
+				return Math.Atan(y / x);
 			
 			if (x < 0.0 && y > 0.0)
 				return System.Math.PI + Math.Atan(y / x);
@@ -982,6 +982,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 		public override NumberAtom pow(ComplexAtom power)
 		{
 			double realToM = doubleValue();
+			if (realToM < 0)
+				return complexToComplex(new ComplexAtom(new FloatAtom(realToM), new FloatAtom(0)), power);
 			return new FloatAtom(Math.Pow(realToM, power.real.doubleValue())).mul(new ComplexAtom(new FloatAtom(Math.Cos(power.imaginary.doubleValue() * Math.Log(realToM))), new FloatAtom(Math.Sin(power.imaginary.doubleValue() * Math.Log(realToM)))));
 		}
 

@@ -129,6 +129,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         public override NumberAtom pow(ComplexAtom power)
         {
             double base_Renamed = this.getValue();
+            if (base_Renamed < 0)
+                return complexToComplex(new ComplexAtom(new FloatAtom(base_Renamed), new FloatAtom(0)), power);
             return new FloatAtom(System.Math.Pow(base_Renamed, power.real.doubleValue())).mul(new ComplexAtom(new FloatAtom(System.Math.Cos(power.imaginary.doubleValue() * System.Math.Log(base_Renamed))), new FloatAtom(System.Math.Sin(power.imaginary.doubleValue() * System.Math.Log(base_Renamed)))));
         }
         public override NumberAtom pow(IntegerAtom power)

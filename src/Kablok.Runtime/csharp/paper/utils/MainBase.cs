@@ -72,7 +72,7 @@ namespace Zenletia.Kablok.Runtime.utils
 				Sexp exp = parser.parse();
 				if (exp != null)
 				{
-					return evaluate(exp);
+					return exp.evaluate(env, globals);
 				}
 				else
 					return KStream.theEmptyStream;

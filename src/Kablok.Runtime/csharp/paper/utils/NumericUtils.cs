@@ -139,7 +139,7 @@ namespace Zenletia.Kablok.Runtime.utils
 		
 		public static String floatToString(float f)
 		{
-			if (f - Math.Round(f) != 0)
+			if (f - Math.Round(f) != 0 || f.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf('E') != -1)
 			{
 				return f.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}

@@ -79,7 +79,7 @@ namespace Zenletia.Kablok.Runtime.utils
 			}
 			else
 			{
-				if (delimiters.contains(input[index]))
+				while (index < input.Length && delimiters.contains(input[index]))
 				{
 					index++;
 				}

@@ -106,7 +106,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
           }
           public override void printObject(System.IO.TextWriter port)
           {
-               port.WriteLine(this.ToString());
+               port.Write(this.ToString());
           }
      }
 }

@@ -115,6 +115,8 @@ namespace Zenletia.Kablok.Runtime.evaluator.streams {
                 while (!args.isSingletonStream()) {
                     if (s1 == theEmptyStream) {
                         args = args.tail();
+                        if (args == theEmptyStream)
+                            return args;
                         s1 = apply((Flowable)args.getHead(), exp, globals);
                     } else {
                         return s1.interleave(new ApplyingPromise2(this, args.tail(), exp, globals));

@@ -1098,58 +1098,66 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                         throw new PrimitiveFunctionException("3460", new object[] { radix.ToString(), exp }, true);
                     }
 
-                    if (isComplex)
+                    try
                     {
-                        if (second.Length == 0)
+                        if (isComplex)
                         {
-                            second.Append(0);
-                            isDouble = false;
-                        }
-                        if (isDouble)
-                        {
-                            if (first.ToString().IndexOf('.') != -1)
+                            if (second.Length == 0)
                             {
-                                return new ComplexAtom(new FloatAtom(Double.Parse(first.ToString(), CultureInfo.InvariantCulture)), new FloatAtom(Double.Parse(second.ToString(), CultureInfo.InvariantCulture)));
+                                second.Append(0);
+                                isDouble = false;
+                            }
+                            if (isDouble)
+                            {
+                                if (first.ToString().IndexOf('.') != -1)
+                                {
+                                    return new ComplexAtom(new FloatAtom(Double.Parse(first.ToString(), CultureInfo.InvariantCulture)), new FloatAtom(Double.Parse(second.ToString(), CultureInfo.InvariantCulture)));
+                                }
+                                else
+                                {
+                                    return new ComplexAtom(new IntegerAtom(Int64.Parse(first.ToString())), new FloatAtom(Double.Parse(second.ToString(), CultureInfo.InvariantCulture)));
+                                }
+
                             }
                             else
                             {
-                                return new ComplexAtom(new IntegerAtom(Int64.Parse(first.ToString())), new FloatAtom(Double.Parse(second.ToString(), CultureInfo.InvariantCulture)));
+                                if (first.ToString().IndexOf('.') != -1)
+                                {
+                                    return new ComplexAtom(new FloatAtom(Double.Parse(first.ToString(), CultureInfo.InvariantCulture)), new IntegerAtom(Int64.Parse(second.ToString())));
+                                }
+                                else
+                                {
+                                    return new ComplexAtom(new IntegerAtom(Int64.Parse(first.ToString())), new IntegerAtom(Int64.Parse(second.ToString())));
+                                }
                             }
-
+                        }
+                        else if (isRational)
+                        {
+                            return new RationalAtom(Int64.Parse(first.ToString()), Int64.Parse(second.ToString()));
+                        }
+                        else if (isDouble)
+                        {
+                            return new FloatAtom(Double.Parse(first.ToString(), CultureInfo.InvariantCulture));
                         }
                         else
                         {
-                            if (first.ToString().IndexOf('.') != -1)
+                            try
                             {
-                                return new ComplexAtom(new FloatAtom(Double.Parse(first.ToString(), CultureInfo.InvariantCulture)), new IntegerAtom(Int64.Parse(second.ToString())));
-                            }
-                            else
-                            {
-                                return new ComplexAtom(new IntegerAtom(Int64.Parse(first.ToString())), new IntegerAtom(Int64.Parse(second.ToString())));
-                            }
-                        }
-                    }
-                    else if (isRational)
-                    {
-                        return new RationalAtom(Int64.Parse(first.ToString()), Int64.Parse(second.ToString()));
-                    }
-                    else if (isDouble)
-                    {
-                        return new FloatAtom(Double.Parse(first.ToString(), CultureInfo.InvariantCulture));
-                    }
-                    else
-                    {
-                        try
-                        {
-                            return new IntegerAtom(NumericUtils.parseLong(first.ToString(), radix));
+                                return new IntegerAtom(NumericUtils.parseLong(first.ToString(), radix));
 
+                            }
+                            catch (NumericException)
+                            {
+                                throw new PrimitiveFunctionException("3440",
+                                     new object[] {buf.ToString(),
+    												new IntegerAtom(radix), exp}, true);
+                            }
                         }
-                        catch (NumericException)
-                        {
-                            throw new PrimitiveFunctionException("3440",
-                                 new object[] {buf.ToString(),
-												new IntegerAtom(radix), exp}, true);
-                        }
+                    }
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
+                    {
+                        throw new PrimitiveFunctionException("3440",
+                             new object[] {buf.ToString(), new IntegerAtom(radix), exp}, true);
                     }
                 }
                 else

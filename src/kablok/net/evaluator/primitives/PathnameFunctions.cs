@@ -123,7 +123,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
 						else {
 							//se busca el directorio del archivo
 							FileInfo fi = new FileInfo(arg);
-							String dirF = fi.Directory.FullName;
+							String dirF = (fi.Directory == null) ? "" : fi.Directory.FullName;
 							//se toma el directorio de trabajo actual
 							String actDir = Directory.GetCurrentDirectory();
 							
@@ -132,7 +132,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
 							{
 								//la direccion que salio no coincide completamente con el directorio de trabajo 
 								if (! dirF.Equals(actDir))
-									dirF = dirF.Substring(actDir.Length + 1);//corrige la direccion quitandole el prefijo del directorio de trabajo, quitandole el '\' 
+									dirF = dirF.Substring(actDir.TrimEnd('\\', '/').Length + 1);//corrige la direccion quitandole el prefijo del directorio de trabajo, quitandole el '\' 
 								//la direccion que salio coincide con el directorio de trabajo
 								else
 									dirF = "";
@@ -171,6 +171,8 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
 				if (args.getCar() is StringAtom ) {
 					String arg = ((StringAtom)args.getCar()).toUnquotedString();
 					FileSystemInfo fi = null;
+					if (arg.Length == 0)
+						throw new InvalidParameterValueException(args.getCar(), exp);
 					// si la direccion es un archivo
 					if (arg[arg.Length - 1] != '\\')
 						fi = new FileInfo(arg);

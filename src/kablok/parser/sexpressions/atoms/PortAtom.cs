@@ -48,27 +48,17 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 				case Direction.OUTPUT:
 					validateOutFile(filename);
 					direction = Direction.OUTPUT;
+					Encoding outEncoding = (encoding == null) ? Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage) : Encoding.GetEncoding(encoding);
 					FileStream ofs = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);					
-					
-					if(encoding == null)
-						outStream = new StreamWriter(ofs, Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage));
-					else
-						outStream = new StreamWriter(ofs, Encoding.GetEncoding(encoding));
+					outStream = new StreamWriter(ofs, outEncoding);
 					break;
 
 				case Direction.IO:
 					validateOutFile(filename);
+					Encoding ioEncoding = (encoding == null) ? Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage) : Encoding.GetEncoding(encoding);
 					FileStream fs = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);					
-					if(encoding == null)
-					{
-						outStream = new StreamWriter(fs, Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage));
-						inStream = new StreamReader(fs, Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage));
-					}
-					else
-					{
-						outStream = new StreamWriter(fs, Encoding.GetEncoding(encoding));
-						inStream = new StreamReader(fs, Encoding.GetEncoding(encoding));
-					}
+					outStream = new StreamWriter(fs, ioEncoding);
+					inStream = new StreamReader(fs, ioEncoding);
 					
 					direction = Direction.IO;
 					break;
@@ -327,6 +317,9 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 				this.filename = null;
 			}
 			catch (IOException)
+			{
+			}
+			catch (ObjectDisposedException)
 			{
 			}
 		}

@@ -525,7 +525,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.compounds
 			}
 			Compound this_ = this.reverse();
 			PairFrame r = PairFrame.nil;
-			for (this_ = this; this_ != nil; this_ = this_.cdr)
+			for (; this_ != nil; this_ = this_.cdr)
 			{
 				if (this_.car is Compound && (this_.car != nil))
 				{

@@ -20,7 +20,6 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 			public override void put(Sexp key, Sexp thevalue)
 			{
 				KeyObject obj = new KeyObject(key, compID);
-				this.remove(key);
 
 				try
 				{
@@ -30,17 +29,25 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 					try
 					{
 						formatter.Serialize(objStream, thevalue);
+						this.remove(key);
 						this.hashTable.Add(obj, objFile);
-						objStream.Close();
 					}
 					catch (System.IO.IOException)
 					{
 						System.Console.Out.WriteLine("problems creating obj stream");
+						throw;
+					}
+					finally
+					{
+						objStream.Close();
+						if (!this.hashTable.Contains(obj))
+							objFile.Delete();
 					}
 				}
 				catch (System.IO.IOException)
 				{
 					System.Console.Out.WriteLine("Unknown problema in put");
+					throw;
 				}
 			}
 
@@ -92,10 +99,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 			{
 				try
 				{
-					FileStream objStream = info.Open(FileMode.Open);
-					Object objLoaded = formatter.Deserialize(objStream);
-					objStream.Close();
-					return (Sexp)objLoaded;
+					using (FileStream objStream = info.Open(FileMode.Open))
+						return (Sexp)formatter.Deserialize(objStream);
 				}
 				catch (Exception)
 				{

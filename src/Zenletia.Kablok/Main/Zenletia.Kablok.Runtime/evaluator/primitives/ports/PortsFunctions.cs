@@ -119,9 +119,14 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 						                    PortAtom.Direction.INPUT,
 						                    ((StringAtom) filetype).toUnquotedString());
 					}
-					Flowable result = ((ClosureAtom) args.getCdr().getCar()).apply(new Compound (port, Compound.nil), exp, globals);
-                    port.close();
-					return result;
+					try
+					{
+						return ((ClosureAtom) args.getCdr().getCar()).apply(new Compound (port, Compound.nil), exp, globals);
+					}
+					finally
+					{
+						port.close();
+					}
 				}
 				catch (KablokException theKablokException)
 				{
@@ -211,9 +216,14 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 						                    PortAtom.Direction.OUTPUT,
 						                    ((StringAtom) filetype).toUnquotedString());
 					}
-					Flowable result = ((ClosureAtom) args.getCdr().getCar()).apply(new Compound (port, Compound.nil), exp, globals);
-                    port.close();
-					return result;
+					try
+					{
+						return ((ClosureAtom) args.getCdr().getCar()).apply(new Compound (port, Compound.nil), exp, globals);
+					}
+					finally
+					{
+						port.close();
+					}
 				}
 				catch (KablokException theKablokException)
 				{
@@ -1829,7 +1839,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                             mincol = NumericUtils.parseInt((String)token.theparams[2]);
                             mincol = (mincol < 0) ? 0 : mincol;
                             colinc = NumericUtils.parseInt((String)token.theparams[1]);
-                            colinc = (colinc < 0) ? 1 : colinc;
+                            colinc = (colinc < 1) ? 1 : colinc;
                             colnum = NumericUtils.parseInt((String)token.theparams[0]);
                             colnum = (colnum < 0) ? 0 : colnum;
                             break;
@@ -1837,13 +1847,13 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                             mincol = NumericUtils.parseInt((String)token.theparams[2]);
                             mincol = (mincol < 0) ? 0 : mincol;
                             colinc = NumericUtils.parseInt((String)token.theparams[1]);
-                            colinc = (colinc < 0) ? 1 : colinc;
+                            colinc = (colinc < 1) ? 1 : colinc;
                             colnum = NumericUtils.parseInt((String)token.theparams[0]);
                             colnum = (colnum < 0) ? 0 : colnum;
                             break;
                         case 2:
                             colinc = NumericUtils.parseInt((String)token.theparams[1]);
-                            colinc = (colinc < 0) ? 1 : colinc;
+                            colinc = (colinc < 1) ? 1 : colinc;
                             colnum = NumericUtils.parseInt((String)token.theparams[0]);
                             colnum = (colnum < 0) ? 0 : colnum;
                             break;
@@ -1931,7 +1941,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                             mincol = NumericUtils.parseInt((String)token.theparams[2]);
                             mincol = (mincol < 0) ? 0 : mincol;
                             colinc = NumericUtils.parseInt((String)token.theparams[1]);
-                            colinc = (colinc < 0) ? 1 : colinc;
+                            colinc = (colinc < 1) ? 1 : colinc;
                             colnum = NumericUtils.parseInt((String)token.theparams[0]);
                             colnum = (colnum < 0) ? 0 : colnum;
                             break;
@@ -1939,13 +1949,13 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                             mincol = NumericUtils.parseInt((String)token.theparams[2]);
                             mincol = (mincol < 0) ? 0 : mincol;
                             colinc = NumericUtils.parseInt((String)token.theparams[1]);
-                            colinc = (colinc < 0) ? 1 : colinc;
+                            colinc = (colinc < 1) ? 1 : colinc;
                             colnum = NumericUtils.parseInt((String)token.theparams[0]);
                             colnum = (colnum < 0) ? 0 : colnum;
                             break;
                         case 2:
                             colinc = NumericUtils.parseInt((String)token.theparams[1]);
-                            colinc = (colinc < 0) ? 1 : colinc;
+                            colinc = (colinc < 1) ? 1 : colinc;
                             colnum = NumericUtils.parseInt((String)token.theparams[0]);
                             colnum = (colnum < 0) ? 0 : colnum;
                             break;
@@ -2439,13 +2449,19 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 					Flowable theResult = KStream.theEmptyStream;
 					parser = new KParser(file, globals);
 
-                    readsexp = parser.parse();
-                    while (readsexp != null)
+                    try
                     {
-                        theResult = readsexp.evaluate(env, globals);
                         readsexp = parser.parse();
+                        while (readsexp != null)
+                        {
+                            theResult = readsexp.evaluate(env, globals);
+                            readsexp = parser.parse();
+                        }
                     }
-                    file.Close();
+                    finally
+                    {
+                        file.Close();
+                    }
 					evalResult = theResult;
 				}
 				catch (StopExecutionException e)
