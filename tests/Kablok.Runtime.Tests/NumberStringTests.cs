@@ -1,5 +1,6 @@
 using System;
 using Xunit;
+using Zenletia.Kablok.Runtime.parser.sexpressions.atoms;
 
 namespace Zenletia.Kablok.Runtime.Tests
 {
@@ -55,6 +56,12 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Assert.Equal("255", Kablok.Eval("(string->number \"FF\" 16)"));
 			Assert.Equal(new String[] { "7", "255", "3.141592653589793", "-1.5707963267948966" },
 				Kablok.Repl("(string->number \"+7\") (string->number \"+ff\" 16) (acos -1) (asin -1)"));
+			Assert.Equal(new String[] { "#c(1.0986841134678098 -0.45508986056222733)", "#c(0.03324182700885636 0.027612020368331436)", "#c(0.007927894711475592 -0.042480480425149736)", "#c(0.03324182700885636 0.027612020368331436)" },
+				Kablok.Repl("(expt #c(1 -1) 1/2) (expt -2 #c(0 1)) (expt -1/4 #c(0 1)) (expt -2.0 #c(0 1))"));
+			Assert.Contains("#3440", Kablok.Eval("(string->number \"1/\")"));
+			RationalAtom quarter = new RationalAtom(1, 4);
+			quarter.setValue(0.5);
+			Assert.Equal("1/2", quarter.ToString());
 		}
 
 		[Fact]
@@ -72,6 +79,7 @@ namespace Zenletia.Kablok.Runtime.Tests
 				Kablok.Repl("(format nil \"a~~b\") (format nil \"~d\" 123456789012345678) (format nil \"~5,2f\" 3.14159) (format nil \"~f\" 1e21)"));
 			Assert.Contains("directive Q in", Kablok.Eval("(format nil \"~Q\" 1)"));
 			Assert.Contains("The argument 5 cannot be used here", Kablok.Eval("(format nil 5)"));
+			Assert.Equal("\"1    |\"", Kablok.Eval("(format nil \"~5,0a|\" 1)"));
 		}
 	}
 }

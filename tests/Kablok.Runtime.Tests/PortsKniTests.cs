@@ -42,6 +42,16 @@ namespace Zenletia.Kablok.Runtime.Tests
 			}
 		}
 
+		/// <summary> A compiled (lambda (port) ... (error "boom")) </summary>
+		class FailingWriter : Writer
+		{
+			public override Flowable apply(Compound args, Flowable exp, Globals globals)
+			{
+				base.apply(args, exp, globals);
+				return new KParser(globals).parse("(error \"boom\")").evaluate(globals.THE_USER_ENVIRONMENT, globals);
+			}
+		}
+
 		/// <summary> A compiled (lambda (port) (read port)) </summary>
 		class Reader : ClosureAtom
 		{
@@ -78,6 +88,9 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Assert.Equal("#f", m.Eval("(kablok-make-file? \"" + b + "\" \"" + a + "\")"));
 			Assert.Contains("#3005", Assert.ThrowsAny<Exception>(() => m.Eval("(read-char 5)")).Message);
 			Assert.Contains("#3465", Assert.ThrowsAny<Exception>(() => m.Eval("(open-output-file \"\")")).Message);
+			m.define("failing", new FailingWriter());
+			Assert.Contains("boom", Assert.ThrowsAny<Exception>(() => m.Eval("(call-with-output-file \"" + a + "\" failing)")).Message);
+			Assert.Equal("\"w\" 42\nz", File.ReadAllText(a));
 			File.Delete(a);
 			File.Delete(b);
 		}
@@ -97,6 +110,7 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Assert.Equal(new String[] { "\"c:\\\\dir\\\\foo.k\"", "\"foo\"", "\"k\"", "\"/tmp\"" },
 				Kablok.Repl("(make-pathname \"c\" \"dir\" \"foo\" \"k\") (pathname-name \"/tmp/foo.k\") (pathname-type \"/tmp/foo.k\") (pathname-directory \"/tmp/foo.k\")"));
 			Assert.Contains("#3005", Kablok.Eval("(pathname-name 5)"));
+			Assert.Equal("\"tmp\"", Kablok.Eval("(pathname-name \"/tmp/\")"));
 		}
 
 		[Fact]
@@ -129,6 +143,9 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Assert.Equal("\"s\"", ImportUtils.wrapObject("s").ToString());
 			Assert.Equal(3, ImportUtils.unWrapAsInt(new IntegerAtom(3)));
 			Assert.Equal("s", ImportUtils.unWrapAsString(new StringAtom("s")));
+			Assert.Equal("2.5", ImportUtils.wrapObject(2.5m).ToString());
+			Assert.Equal(2.5m, ImportUtils.unWrapAsDecimal(new FloatAtom(2.5)));
+			Assert.Equal(2, new StringTokenizer("a,,b", ",").countTokens());
 			Assert.Contains("#3425", Assert.ThrowsAny<Exception>(() => ImportUtils.getType("No.Such.Type")).Message);
 			String name = "Zenletia.Kablok.Runtime.Tests.PortsKniTests";
 			Assert.Equal(typeof(PortsKniTests), ImportUtils.getNativeType("Kablok.Runtime.Tests:" + name));

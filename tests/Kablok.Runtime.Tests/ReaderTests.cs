@@ -20,6 +20,7 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Assert.Equal(new String[] { "foo", "5", "6", "'[a b c]", "'[a c]", "'[a c]", "[list 1 2 'd]", "[list '0 1 2 3 '4]", "foo", "[list 1 2]", "'a", "'2", "[list 1 2]" },
 				Kablok.Repl("(add-feature foo) #+(or foo bar) 5 #+(and foo) 6 #-(and foo) 8 '(a #+foo b c) '(a #-foo b c) `(a #+(or zz) (b) c) `(,@(list 1 2) d) `(0 ,@(list 1 2) ,@(list 3) 4) #|c|#foo (list #|x|# @(segment 1 2)) '; c\na '4/2 (list 1\r2)"));
 			Assert.Contains("#1020", Kablok.Repl("\"\\uzzzz\"")[0]);
+			Assert.Equal("9", Kablok.Eval("#| x ||# 9"));
 		}
 	}
 }

@@ -52,6 +52,10 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Assert.Equal(new String[] { "vector", "3", "(list 9 y 9)", "5", "foo", "#t", "#t", "Non catched THROW of 1" },
 				Kablok.Repl("(type-of (vector 1)) (eval '(+ 1 2) (user-environment)) (substitute (list (cons x 9)) (list x y x) equal?) (simplify nil 5 equal?) (add-feature foo) (integer? (collect)) (integer? (current-time)) (throw 1)"));
 			Assert.Contains("#3140", Kablok.Eval("(substitute 5 x equal?)"));
+			Module m = new Module().define("e", new Compound(SymbolTable.getSymbol("f"), new Compound(new TypedExpression(SymbolTable.getSymbol("t"), null, new IntegerAtom(5)), Compound.nil)));
+			Assert.Equal("(f [5])", m.Eval("(substitute (list (cons y 9)) e equal?)"));
+			Assert.Same(KStream.theEmptyStream, m.evaluate("(simplify (list (cons x nil)) (disquote '(list (fork x) y)) equal?)"));
+			Assert.Same(KStream.theEmptyStream, m.evaluate("(simplify (list (cons x nil)) (disquote '((car (list list)) y (fork x))) equal?)"));
 		}
 
 		[Fact]
@@ -90,6 +94,7 @@ namespace Zenletia.Kablok.Runtime.Tests
 			Module m = new Module().define("stream", new ListAtom(new IntegerAtom(1), new From(2, 3)));
 			Assert.Equal("5\n6", m.Eval("((fork (list fork fork)) (fork (list nil (list 5 6))))").Replace("\r", ""));
 			Assert.Equal("1\n2\n3", m.Eval("(fork stream)").Replace("\r", ""));
+			Assert.Same(KStream.theEmptyStream, m.evaluate("((fork (list fork fork)) (fork (fork (list (list nil) nil))))"));
 		}
 
 		[Fact]
@@ -103,6 +108,19 @@ namespace Zenletia.Kablok.Runtime.Tests
 			shadowed.addBinding(SymbolTable.getSymbol("y"), new IntegerAtom(1));
 			shadowed.addBinding(SymbolTable.getSymbol("y"), new IntegerAtom(2));
 			Assert.Equal("2", shadowed.optimize().getValue("y").ToString());
+		}
+
+		[Fact]
+		public void PairFrames()
+		{
+			PairFrame common = (PairFrame) PairFrame.nil.addBinding(new Binding(SymbolTable.getSymbol("c"), new IntegerAtom(3)));
+			PairFrame mine = (PairFrame) common.addBinding(new Binding(SymbolTable.getSymbol("a"), new IntegerAtom(1)));
+			PairFrame other = (PairFrame) common.addBinding(new Binding(SymbolTable.getSymbol("b"), new IntegerAtom(2)));
+			Assert.Equal("1", mine.getValue(new SymbolAtom("a")).ToString());
+			Assert.False(PairFrame.nil.equalp(mine));
+			Frame merged = mine.consolidateAlternateBindings(other);
+			Assert.Equal("3", common.getValue("c").ToString());
+			Assert.Same(SymbolTable.MAYBE, merged.getValue("a"));
 		}
 	}
 }

@@ -1150,7 +1150,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                             {
                                 throw new PrimitiveFunctionException("3440",
                                      new object[] {buf.ToString(),
-    												new IntegerAtom(radix), exp}, true);
+												new IntegerAtom(radix), exp}, true);
                             }
                         }
                     }

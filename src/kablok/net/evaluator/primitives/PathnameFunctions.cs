@@ -174,7 +174,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
 					if (arg.Length == 0)
 						throw new InvalidParameterValueException(args.getCar(), exp);
 					// si la direccion es un archivo
-					if (arg[arg.Length - 1] != '\\')
+					if (arg[arg.Length - 1] != '\\' && arg[arg.Length - 1] != Path.DirectorySeparatorChar)
 						fi = new FileInfo(arg);
 					else
 						fi = new DirectoryInfo(arg);
