@@ -40,7 +40,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 					finally
 					{
 						objStream.Close();
-						if (!this.hashTable.Contains(obj))
+						if (this.hashTable[obj] != (object) objFile)
 							objFile.Delete();
 					}
 				}
