@@ -45,69 +45,69 @@ namespace Zenletia.Kablok.Runtime.parser
             bool appendWasUsed = false;
 
             Token token = st.nextToken();
-			while (token.tag == TokenConstants.START_TAG || token.tag == TokenConstants.COMPLEX_START_TAG)
+			while (token.tag == Token.LINE_COMMENT || token.tag == Token.BLOCK_COMMENT)
 				token = st.nextToken();
-			if (token.tag == TokenConstants.__EOF)
+			if (token.tag == Token.NONE)
 				throw new UnexpectedEOFException(st.getReader(), st.getFileName());
 			do
 			{
 				switch (token.tag)
 				{
-				case TokenConstants.NUMBER:
+				case Token.NUMBER:
 					quoteNumber(stack, token);
 					break;
-				case TokenConstants.FPNUMBER:
+				case Token.FPNUMBER:
 					quoteFPNUMBER(stack, token);
 					break;
-				case TokenConstants.RNUMBER:
+				case Token.RNUMBER:
 					quoteRNUMBER(stack, token);
 					break;
-				case TokenConstants.QCOMPLEX_START_TAG:
+				case Token.COMPLEX_CONSTRUCTOR:
 					quoteComplexConstructor(stack);
 					break;
-				case TokenConstants.STRING:
+				case Token.STRING:
 					quoteString(stack, token);
 					break;
-				case TokenConstants.COMMA:
+				case Token.COMMA:
 					processComma(stack, backquote);
 					break;
-				case TokenConstants.AT:
+				case Token.AT_SYMBOL:
 					stack.Push(quoteSexp(SymbolTable.AT));
 					break;
-				case TokenConstants.LISTTERMINAL:
+				case Token.TERMINAL:
 					quoteTerminalExpresion(stack, backquote);
 					break; 
-				case TokenConstants.TRUE_CONSTANT_TAG:
+				case Token.TRUE_CONSTANT:
 					quoteBooleanConstant(stack, true);
 					break;
-				case TokenConstants.FALSE_CONSTANT_TAG:
+				case Token.FALSE_CONSTANT:
 					quoteBooleanConstant(stack, false);
 					break;
-				case TokenConstants.LEFT_PARENTHESIS:
-				case TokenConstants.LEFT_BRACKET:
+				case Token.LEFT_PARENTHESIS:
+				case Token.LEFT_BRACKET:
 					listDepth = processLeftParenthesis(stack, listDepth);
 					areQExpresions = true;
 					break;
-				case TokenConstants.RIGHT_PARENTHESIS:
-				case TokenConstants.RIGHT_BRACKET:
+				case Token.RIGHT_PARENTHESIS:
+				case Token.RIGHT_BRACKET:
 					listDepth = processRightParenthesis(stack, listDepth);
 					if (listDepth == 0) {
 						areQExpresions = false;
 					}
 					break;
-				case TokenConstants.SYMBOL:
+				case Token.SYMBOL:
 					if (token.thevalue.Equals("nil"))
 						stack.Push(quoteSexp(Compound.nil));
 					else
 						quoteSymbol(stack, token);
 					break;
-				case TokenConstants.QQUOTE_START_TAG:
+				case Token.QUOTE:
 					quoteQuote(stack, false);
 					break;
-				case TokenConstants.QQQUOTE_START_TAG: 
+				case Token.BACKQUOTE: 
 					quoteQuote(stack, true);
 					break;
-				case TokenConstants.QCOMMA:
+				case Token.CLOBBER_COMMA:
 					int n = processClobberComma(stack, listDepth, backquote);
 					if (n != listDepth - 1) {
 						appendWasUsed = true;
@@ -120,16 +120,16 @@ namespace Zenletia.Kablok.Runtime.parser
 						areQExpresions = false;
 					}
 					break;
-				case TokenConstants.QLEFT_PARENTHESISVECTOR:
+				case Token.VECTOR_CONSTRUCTOR:
 					listDepth = quoteVectorConstructor(stack, listDepth, backquote);
 					areQExpresions = true;
 					break;
-				case TokenConstants.QCHAR_CONSTANT:
+				case Token.CHARACTER:
 					quoteCharacter(stack, token);
 					break;
-				case TokenConstants.QFEATURE_START_TAG:
-				case TokenConstants.NFEATURE_START_TAG:
-					bool isPlus = token.tag == TokenConstants.QFEATURE_START_TAG;
+				case Token.CONDITIONAL_PLUS:
+				case Token.CONDITIONAL_MINUS:
+					bool isPlus = token.tag == Token.CONDITIONAL_PLUS;
 					Sexp feature = parse();
 					bool yesorno = feature is Compound && feature != Compound.nil ? evaluateFeatureExpression((Compound) feature) : searchFeature(feature);
 					if (yesorno != isPlus)
@@ -146,7 +146,7 @@ namespace Zenletia.Kablok.Runtime.parser
 					}
 				}
 
-			} while (areQExpresions && token.tag != TokenConstants.__EOF);
+			} while (areQExpresions && token.tag != Token.NONE);
         }
 
         protected virtual void quoteQuote(KStack stack, bool backquote) {
@@ -229,7 +229,7 @@ namespace Zenletia.Kablok.Runtime.parser
 			Sexp e2 = parse();
 			Token t = st.nextToken();
 
-			if (t.tag != TokenConstants.RIGHT_PARENTHESIS && t.tag != TokenConstants.RIGHT_BRACKET) {
+			if (t.tag != Token.RIGHT_PARENTHESIS && t.tag != Token.RIGHT_BRACKET) {
 				if (e1 != SymbolTable.QUOTE && e1 != SymbolTable.BACKQUOTE && e1 != null) {
 					stack.Push(SymbolTable.QLEFT_PARENTHESIS);
 					stack.Push(SymbolTable.APPEND);
@@ -534,14 +534,14 @@ namespace Zenletia.Kablok.Runtime.parser
 
 				Token t = st.nextToken();
 
-				while (t.tag != TokenConstants.__EOF) {
-					if (t.tag == TokenConstants.START_TAG || t.tag == TokenConstants.COMPLEX_START_TAG) {
+				while (t.tag != Token.NONE) {
+					if (t.tag == Token.LINE_COMMENT || t.tag == Token.BLOCK_COMMENT) {
 						startLocationInfo.column = st.getLocationInfo().column;
 						startLocationInfo.row = st.getLocationInfo().row;
 						startLocationInfo.offset = st.getLocationInfo().offset;
 					} else {
 						switch (t.tag) {
-							case TokenConstants.SYMBOL:
+							case Token.SYMBOL:
 								Sexp e = expandKablokDotSymbols(t.thevalue);
 								if (e is SymbolAtom) {
 									if (e == SymbolTable.NIL)
@@ -552,7 +552,7 @@ namespace Zenletia.Kablok.Runtime.parser
 									stack.Push(e);
 								}
 								break;
-							case TokenConstants.RNUMBER: {
+							case Token.RNUMBER: {
 									RationalAtom r = new RationalAtom(t.nvalue, t.nvalue2);
 									if (r.denom() == 1)
 										stack.Push(new IntegerAtom(r.num()));
@@ -560,48 +560,48 @@ namespace Zenletia.Kablok.Runtime.parser
 										stack.Push(r);
 									break;
 								}
-							case TokenConstants.FPNUMBER:
+							case Token.FPNUMBER:
 								stack.Push(new FloatAtom(t.fpvalue));
 								break;
-							case TokenConstants.NUMBER:
+							case Token.NUMBER:
 								stack.Push(new IntegerAtom(t.nvalue));
 								break;
-							case TokenConstants.STRING:
+							case Token.STRING:
 								stack.Push(new StringAtom(t.thevalue));
 								break;
-							case TokenConstants.QCHAR_CONSTANT:
+							case Token.CHARACTER:
 								stack.Push(new CharacterAtom(t.thevalue[0]));
 								break;
-							case TokenConstants.AT:
+							case Token.AT_SYMBOL:
 								stack.Push(SymbolTable.AT);
 								break;
-							case TokenConstants.QQUOTE_START_TAG:
+							case Token.QUOTE:
 								processBackQuote(stack, false);
 								break;
-							case TokenConstants.QQQUOTE_START_TAG:
+							case Token.BACKQUOTE:
 								processBackQuote(stack, true);
 								break;
-							case TokenConstants.LISTTERMINAL:
+							case Token.TERMINAL:
 								Sexp se = parse();
 								if (se == null)
 									throw new UnexpectedEOFException(st.getReader(), st.getFileName());
 
 								stack.Push(new Compound(SymbolTable.TERMINAL, new Compound(se, Compound.nil)));
 								break;
-							case TokenConstants.COMMA:
+							case Token.COMMA:
 								throw new CommaException(getStartLocationInfo(), getFileName());
-							case TokenConstants.QCOMMA:
+							case Token.CLOBBER_COMMA:
 								throw new CommaException(getStartLocationInfo(), getFileName());
-							case TokenConstants.TRUE_CONSTANT_TAG:
+							case Token.TRUE_CONSTANT:
 								stack.Push(Globals.TRUE);
 								break;
-							case TokenConstants.FALSE_CONSTANT_TAG:
+							case Token.FALSE_CONSTANT:
 								stack.Push(Globals.FALSE);
 								break;
-							case TokenConstants.LEFT_PARENTHESIS:
+							case Token.LEFT_PARENTHESIS:
 								stack.Push(SymbolTable.LEFT_PARENTHESIS);
 								break;
-							case TokenConstants.RIGHT_PARENTHESIS:
+							case Token.RIGHT_PARENTHESIS:
 								Compound l = Compound.nil;
 								Sexp s;
 								while (stack.Peek() != SymbolTable.LEFT_PARENTHESIS) {
@@ -614,10 +614,10 @@ namespace Zenletia.Kablok.Runtime.parser
 								stack.Pop();
 								stack.Push(l);
 								break;
-							case TokenConstants.LEFT_BRACKET:
+							case Token.LEFT_BRACKET:
 								stack.Push(SymbolTable.LEFT_BRACKET);
 								break;
-							case TokenConstants.RIGHT_BRACKET:
+							case Token.RIGHT_BRACKET:
 								Compound l2 = Compound.nil;
 								Sexp s2;
 
@@ -631,18 +631,18 @@ namespace Zenletia.Kablok.Runtime.parser
 								stack.Pop();
 								stack.Push(l2);
 								break;
-							case TokenConstants.QUASI_QUOTE: case TokenConstants.BACKSLASH:
+							case Token.FUNCTION:
 								throw new SyntaxException(getStartLocationInfo(), st.getFileName());
-							case TokenConstants.QFEATURE_START_TAG:
+							case Token.CONDITIONAL_PLUS:
 								processConditional(stack, true);
 								break;
-							case TokenConstants.NFEATURE_START_TAG:
+							case Token.CONDITIONAL_MINUS:
 								processConditional(stack, false);
 								break;
-							case TokenConstants.QLEFT_PARENTHESISVECTOR:
+							case Token.VECTOR_CONSTRUCTOR:
 								processVector(stack);
 								break;
-							case TokenConstants.QCOMPLEX_START_TAG:
+							case Token.COMPLEX_CONSTRUCTOR:
 								processComplex(stack);
 								break;
 							default:
