@@ -173,7 +173,7 @@ namespace Zenletia.Kablok.Runtime.parser
         {
 			Compound l = Compound.nil;
 			object p = stack.Peek();
-			if (p == (object) (SymbolTable.LIST)) {
+			if (p == SymbolTable.LIST) {
 				stack.Pop();
 				stack.Pop();
 				if (depth > System.Int32.MinValue)
@@ -184,7 +184,7 @@ namespace Zenletia.Kablok.Runtime.parser
 			} else {
 				while (stack.Peek() != SymbolTable.LEFT_PARENTHESIS && stack.Peek() != SymbolTable.LEFT_BRACKET) {
 					Sexp e = (Sexp)stack.Pop(); 
-					if (e == (object) (SymbolTable.QLEFT_PARENTHESIS)) {
+					if (e == SymbolTable.QLEFT_PARENTHESIS) {
 						l = new Compound(closeList(l), Compound.nil);
 					} else {
 						l = new Compound(e, l);
@@ -293,7 +293,7 @@ namespace Zenletia.Kablok.Runtime.parser
         protected virtual void quoteRNUMBER(KStack stack, Token token)
         {
             RationalAtom r = new RationalAtom(token.nvalue, token.nvalue2);
-            stack.Push(quoteSexp(r.denom() == 1 ? (Sexp) new IntegerAtom(r.num()) : r));
+            stack.Push(quoteSexp(r.denom() == 1 ? new IntegerAtom(r.num()) : r));
         }
 
         protected virtual void quoteBooleanConstant(KStack stack, bool thevalue)

@@ -262,7 +262,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
                         break;
 
                     default:
-                        if (findChar((int) c, whitespace))
+                        if (findChar(c, whitespace))
                         {
                             if (!token.thevalue.Equals(EMPTY))
                                 finished = true;
@@ -484,7 +484,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
 			{
 				token.tag = Token.NUMBER;
                 try{
-                token.nvalue = (long)long.Parse(token.thevalue, System.Globalization.CultureInfo.InvariantCulture);
+                token.nvalue = long.Parse(token.thevalue, System.Globalization.CultureInfo.InvariantCulture);
                 } catch (System.OverflowException)
                 {
                     throw new IncorrectNumericFormatException(token.thevalue, theReader, this.fileName);
@@ -499,7 +499,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
 			{
 				token.tag = Token.FPNUMBER;    
                 try{
-			    token.fpvalue = (double)double.Parse(token.thevalue, System.Globalization.CultureInfo.InvariantCulture);
+			    token.fpvalue = double.Parse(token.thevalue, System.Globalization.CultureInfo.InvariantCulture);
                 } catch (System.OverflowException)
                 {
                     token.fpvalue = Double.PositiveInfinity;

@@ -55,7 +55,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions {
 
             [DebuggerHidden]
             public override Flowable apply(Sexp aSexp) {
-                return this.functor.apply((Flowable) aSexp, this.exp, this.globals);
+                return this.functor.apply(aSexp, this.exp, this.globals);
             }
         }
 
@@ -124,7 +124,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions {
         }
 
         public virtual Flowable callXOperator(Sexp exp, Globals globals) {
-            return this.apply((Flowable) exp, (Flowable) SymbolTable.IGNORE, globals);
+            return this.apply(exp, SymbolTable.IGNORE, globals);
         }
 
         public virtual Flowable cross(InternalFunction func, Flowable right) {
@@ -223,7 +223,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions {
 
         public abstract void printObject(TextWriter port);
         public virtual Compound segmentValue() {
-            return new Compound(this, (Compound) Compound.nil);
+            return new Compound(this, Compound.nil);
         }
 
         public virtual Flowable tail() {
@@ -239,7 +239,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions {
         }
 
         public virtual Sexp toKons() {
-            return new ListAtom(this, (Sexp) new KStream.StreamToKonsFunction(this));
+            return new ListAtom(this, new KStream.StreamToKonsFunction(this));
         }
 
         public virtual string toUnquotedString() {

@@ -91,7 +91,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
         public override Flowable callXOperator(Sexp args, Zenletia.Kablok.Runtime.evaluator.Globals globals)
         {
-            return apply((Flowable) args, SymbolTable.CALLXOPERATOR, globals);
+            return apply(args, SymbolTable.CALLXOPERATOR, globals);
         }
     }
 }

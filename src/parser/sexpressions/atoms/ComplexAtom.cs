@@ -74,7 +74,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
 		public override bool Equals(RationalAtom number)
 		{
-			return imaginary.Equals(new IntegerAtom(0)) && real.Equals(new FloatAtom((double)number.numerator / (double)number.denominator));
+			return imaginary.Equals(new IntegerAtom(0)) && real.Equals(new FloatAtom(number.numerator / (double)number.denominator));
 		}
 
 

@@ -66,7 +66,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
 		public override bool Equals(RationalAtom number)
 		{
-			return (((double)number.numerator/(double)number.denominator) == thevalue);
+			return ((number.numerator / (double)number.denominator) == thevalue);
 		}
 
 

@@ -27,7 +27,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         }
         public override double doubleValue()
         {
-            return (double) this.thevalue;
+            return this.thevalue;
         }
         public override bool Equals(IntegerAtom number)
         {
@@ -39,7 +39,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         }
         public override bool Equals(RationalAtom number)
         {
-            return (((double) number.numerator) / ((double) number.denominator)) == ((double) this.thevalue);
+            return (number.numerator / ((double) number.denominator)) == this.thevalue;
         }
         public override bool Equals(ComplexAtom number)
         {
@@ -47,7 +47,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         }
         public override bool eq(Sexp eqto)
         {
-            return eqto is IntegerAtom && this.Equals((Object) eqto);
+            return eqto is IntegerAtom && this.Equals(eqto);
         }
         public override int GetHashCode()
         {

@@ -40,7 +40,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 					finally
 					{
 						objStream.Close();
-						if (this.hashTable[obj] != (object) objFile)
+						if (this.hashTable[obj] != objFile)
 							objFile.Delete();
 					}
 				}

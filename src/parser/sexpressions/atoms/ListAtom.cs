@@ -37,7 +37,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         }
         public virtual Sexp getCar()
         {
-            return (Sexp) this.car;
+            return this.car;
         }
         public virtual bool Equals(Sexp other)
         {
@@ -45,7 +45,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         }
         public virtual bool Equals(ListAtom other)
         {
-            return ((Sexp) this.car).Equals((Object) other.car) && ((Sexp) this.cdr).Equals((Object) other.cdr);
+            return this.car.Equals(other.car) && this.cdr.Equals(other.cdr);
         }
         public virtual Sexp setCar(Sexp car)
         {
@@ -59,7 +59,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         }
         public virtual Sexp getCdr()
         {
-            return (Sexp) this.cdr;
+            return this.cdr;
         }
         public override Atom typeOf()
         {
@@ -280,7 +280,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
             {
                 if (!(orig is ListAtom))
                 {
-                    result = new Compound((Sexp)orig, result);
+                    result = new Compound(orig, result);
                     orig = Compound.nil;
                 }
                 else

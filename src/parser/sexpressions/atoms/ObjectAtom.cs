@@ -123,7 +123,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 
 		public override Sexp getExpression()
 		{
-			Flowable e = (Flowable) env.getFrame().getValue("expression");
+			Flowable e = env.getFrame().getValue("expression");
 			if (e != null)
 				return e.getHead();
 			else

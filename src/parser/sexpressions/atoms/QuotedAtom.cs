@@ -36,7 +36,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
 		public override void  printObject(System.IO.TextWriter parm1)
 		{
 			parm1.Write("\'");
-			parm1.Write(((System.Object) quotedSexp));
+			parm1.Write(quotedSexp);
 		}
 
 		public override bool equal(Sexp parm1)

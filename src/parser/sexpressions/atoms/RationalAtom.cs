@@ -118,7 +118,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 		/// </summary>
 		public override double doubleValue()
 		{
-			return (double)numerator/(double)denominator;
+			return numerator / (double)denominator;
 		}
 
 		/// <summary> 
@@ -152,11 +152,11 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 		// Number overrides
 		public override bool Equals(IntegerAtom number)
 		{
-			return (double)numerator/(double)denominator == number.thevalue;
+			return numerator / (double)denominator == number.thevalue;
 		}
 		public override bool Equals(FloatAtom number)
 		{
-			return (double)numerator/(double)denominator == number.thevalue;
+			return numerator / (double)denominator == number.thevalue;
 		}
 		public override bool Equals(RationalAtom number)
 		{
@@ -346,7 +346,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 			NumberAtom den = new IntegerAtom(denominator);
 			NumberAtom distance = fact.real.mul(fact.real).add(fact.imaginary.mul(fact.imaginary));
 			return new ComplexAtom(num.mul(fact.real).div(distance.mul(den)),
-								   ((NumberAtom)new IntegerAtom(-numerator)).mul(fact.imaginary).div(distance.mul(den))).simplify();
+								   new IntegerAtom(-numerator).mul(fact.imaginary).div(distance.mul(den))).simplify();
 		}
 
 		/// <summary>

@@ -20,8 +20,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 	{
 		public SegmentAtom()
 		{
-			this.segStart = (Compound) Compound.nil;
-			this.segEnd = (Compound) Compound.nil;
+			this.segStart = Compound.nil;
+			this.segEnd = Compound.nil;
 		}
 		
 		public SegmentAtom(Compound segStart, Compound segEnd)
@@ -91,7 +91,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 				from = from.getCdr();
 			} while (from != this.segEnd);
 
-			return new SegmentAtom(result.nreverse(), (Compound) Compound.nil);
+			return new SegmentAtom(result.nreverse(), Compound.nil);
 		}
 
 		public override String ToString()

@@ -78,7 +78,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms {
 
 		public virtual Compound toCharList()
 		{
-			Compound result = (Compound) Compound.nil;		
+			Compound result = Compound.nil;		
 			for (int i = thevalue.Length-1; i >= 0; i--) {
 				result = new Compound(new CharacterAtom(thevalue[i]), result);
 			}

@@ -39,7 +39,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
                               argVals = new Compound(applyTransformation(expression.getCar()), argVals);
                               expression = expression.getCdr();
                          }
-                         argVals = (Compound)argVals.nreverse();
+                         argVals = argVals.nreverse();
                          Sexp replacement = table.get(first);
                          if (replacement != null)
                          {
