@@ -54,7 +54,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.environments {
         }
 
         public virtual bool compareFrame(Sexp frame) {
-            return (object) frame == (object) this.frame;
+            return frame == this.frame;
         }
 
         public virtual SymbolAtom defineVariable(SymbolAtom variable, Flowable values) {
@@ -132,7 +132,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.environments {
             if (this.parent != null) {
                 list.AddRange(this.parent.getSymbolNames());
             }
-            list.AddRange((ICollection) this.frame.getNamesList());
+            list.AddRange(this.frame.getNamesList());
             return list;
         }
 

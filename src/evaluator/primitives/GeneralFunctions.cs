@@ -127,7 +127,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
                     return expression;
                 } else if (expression.typedExpressionp()) {
                     //Only de first part.
-                    Sexp element = (Sexp)expression.getExpression();
+                    Sexp element = expression.getExpression();
                     Flowable r = simplifying(element, map, env, exp);
                     if (r == KStream.theEmptyStream) {
                         return r;
@@ -384,12 +384,12 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
             public override Flowable apply(Compound args, Flowable exp, Globals globals) { 
                 
                 for (Compound a = assoc.getStart(); !a.eq(assoc.getEnd()); a = a.getCdr()) {
-                    Sexp element = (Sexp) a.getCar();
+                    Sexp element = a.getCar();
                     if (!(element is ListAtom)) {
                         throw new InvalidParameterTypeException(exp, assoc);
                     }
                     Compound c = new Compound(((ListAtom) element).getCar(), new Compound(args.getCar(), Compound.nil));
-                    if ((Flowable)(func.apply(c, KStream.theEmptyStream, globals)) == Globals.TRUE) {
+                    if (func.apply(c, KStream.theEmptyStream, globals) == Globals.TRUE) {
                         return ((ListAtom) element).getCdr();
                     }
                 }
@@ -413,7 +413,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
                         throw new InvalidParameterTypeException(exp, assoc);
                     }
                     Compound c = new Compound(((ListAtom) element).getCar(), new Compound(args.getCar(), Compound.nil));
-                    if ((Flowable)(func.apply(c, KStream.theEmptyStream, globals)) == Globals.TRUE) {
+                    if (func.apply(c, KStream.theEmptyStream, globals) == Globals.TRUE) {
                         return ((ListAtom) element).getCdr();
                     }
                 }

@@ -100,7 +100,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				if (args.getCdr().getCar() is HashAtom)
 				{
 					((HashAtom) args.getCdr().getCar()).put(args.getCar(), args.getCdr().getCdr().getCar());
-					return (Flowable) args.getCdr().getCdr().getCar();
+					return args.getCdr().getCdr().getCar();
 				}
 				throw new InvalidParameterTypeException(exp, args.getCdr().getCar());
 			}
@@ -139,9 +139,9 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				{
 					if (!ReferenceEquals(args.getCdr().getCdr(),Compound.nil))
 					{
-						return (Flowable) args.getCdr().getCdr().getCar();
+						return args.getCdr().getCdr().getCar();
 					}
-					return (Flowable) Compound.nil;
+					return Compound.nil;
 				}
 				return result;
 			}
@@ -196,7 +196,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 
 			public override Flowable apply(Compound args, Flowable exp)
 			{
-				var value = (Sexp) args.getCar();
+				var value = args.getCar();
 				if (!(value is HashAtom))
 				{
 					throw new InvalidParameterTypeException(exp, value);
@@ -208,7 +208,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 					var kv = (DictionaryEntry) en.Current;
 					result = new Compound(new ListAtom(((HashKeyObject) kv.Key).key, ((HashAtom) value).get(((HashKeyObject) kv.Key).key)), result);
 				}
-				return new SegmentAtom(result, (Compound) Compound.nil);
+				return new SegmentAtom(result, Compound.nil);
 			}
 
 			public override String ToString()
@@ -263,7 +263,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 
 			public override Flowable apply(Compound args, Flowable exp)
 			{
-				var value = (Sexp) args.getCar();
+				var value = args.getCar();
 				if (value is HashAtom)
 				{
 					return new IntegerAtom(((HashAtom) value).hashTable.Count);
@@ -462,7 +462,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 					//Arguments here are already evaluated
 					closure.apply(
 						new Compound(((HashAtom.KeyObject) kvp.Key).key,
-						             new Compound((Sexp) kvp.Value, (Compound) Compound.nil)),
+						             new Compound((Sexp) kvp.Value, Compound.nil)),
 						exp, globals).forceAllSolutions();
 				}
 				return args.getCdr().getCar();

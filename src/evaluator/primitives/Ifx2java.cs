@@ -13,10 +13,9 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 public class  Ifx2java
   : FunctionGroup
   { public Ifx2java()
-      { Ifx2java   g = this;
-        Primitive[]    newfunctionTable
+      { this.functionTable
           =
-            ((Primitive[])(new Primitive[] 
+            new Primitive[]
               {          new Ifx2java.ComputeCRC32(),
               
                          new Ifx2java.MsgToLog(),
@@ -26,8 +25,7 @@ public class  Ifx2java
                          new Ifx2java.SendMsg(),
               
                          new Ifx2java.ReplaceChar()
-              }));
-        g.functionTable = newfunctionTable;
+              };
       }
 
     private class  CRC32

@@ -1165,7 +1165,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             {
                 if (args.getCar() is NumberAtom)
                 {
-                    return ((NumberAtom) E).pow((NumberAtom) args.getCar());
+                    return E.pow((NumberAtom) args.getCar());
                 }
                 throw new InvalidParameterTypeException(exp, args.getCar());
             }

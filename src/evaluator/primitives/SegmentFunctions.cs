@@ -108,7 +108,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 		{
 			public override Flowable apply(Sexp aSexp)
             {
-                return new SegmentAtom((Compound)aSexp, (Compound) Compound.nil);
+                return new SegmentAtom((Compound)aSexp, Compound.nil);
             }
 		}
 		
@@ -123,7 +123,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 						
 			public override Flowable apply(Compound args, Flowable exp)
 			{
-				return new SegmentAtom(args, (Compound) Compound.nil);
+				return new SegmentAtom(args, Compound.nil);
 			}
 			
 			public override System.String ToString()
@@ -604,7 +604,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                         fs = new Compound(Compound.nil, fs);
                     }
                     else
-                        throw new InvalidParameterTypeException(exp, (Sexp) segments.getCar());
+                        throw new InvalidParameterTypeException(exp, segments.getCar());
                     segments = segments.getCdr();
                 }
 				
@@ -631,8 +631,8 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 					{
 						scan = new Compound(((Compound) scanning.getCar()).getCar(), scan);
 					}
-					object value = fun.apply(scan.nreverse(), (Flowable) SymbolTable.KABLOK_SYSTEM_INDICATOR, globals);
-					if (value == (object) SymbolTable.KABLOK_SYSTEM_INDICATOR)
+					object value = fun.apply(scan.nreverse(), SymbolTable.KABLOK_SYSTEM_INDICATOR, globals);
+					if (value == SymbolTable.KABLOK_SYSTEM_INDICATOR)
 					{
                         args = new String[1];
 						args[0] = new StringBuilder().Append(fun.ToString()).Append(' ').Append(scan.ToString()).ToString();
@@ -682,7 +682,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                 do
                 {
                     Compound argl = new Compound(l.getCar(), Compound.nil);
-                    Flowable result2 = funct.apply(argl, (Flowable) null, globals);
+                    Flowable result2 = funct.apply(argl, null, globals);
                     if (result2.isSingletonStream())
                     {
                         result = new Compound((Sexp) result2, (Compound) result);
@@ -889,7 +889,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 							step = new IntegerAtom(1);
 						}
 						Sexp proc = args.getCar();
-						RealNumberAtom first = (RealNumberAtom) ((RealNumberAtom) args.getCdr().getCar()).getCopy();
+						RealNumberAtom first = ((RealNumberAtom) args.getCdr().getCar()).getCopy();
 						if (first is IntegerAtom && !(step is IntegerAtom))
 							first = new FloatAtom(first.doubleValue());
 						double last = ((RealNumberAtom) args.getCdr().getCdr().getCar()).doubleValue();
@@ -1370,7 +1370,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				Compound endarray = s1.getEnd();
 				
 				scan = s1.getStart();
-				acc = new Compound((Sexp) null, (Compound) null);
+				acc = new Compound(null, null);
 				Compound acc2 = acc;
 				for (; scan != endarray; scan = scan.getCdr())
 				{
@@ -1379,7 +1379,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 						acc2.setCdr(s2);
 					else
 					{
-						acc2.setCdr(new Compound((Sexp) null, (Compound) null));
+						acc2.setCdr(new Compound(null, null));
 						acc2 = acc2.getCdr();
 					}
 				}

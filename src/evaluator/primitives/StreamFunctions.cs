@@ -43,7 +43,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 				ClosureAtom catom = (ClosureAtom)p;
 				return catom.apply(Compound.nil,  KStream.theEmptyStream, globals);
 			} else
-				return (Flowable) p;
+				return p;
 		}
 	
 		[Serializable]

@@ -1190,7 +1190,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
                     Sexp res = Compound.nil;
                     for (int i = s.Length - 1; i >= 0; i--)
                     {
-                        res = new ListAtom((Sexp)new CharacterAtom(s[i]), res);
+                        res = new ListAtom(new CharacterAtom(s[i]), res);
                     }
                     return res;
                 }

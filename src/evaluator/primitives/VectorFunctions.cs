@@ -25,7 +25,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
                         if (args.Length() > 1) {
                             return new Kvector((IntegerAtom)arg, args.getCdr().getCar());
                         } else {
-                            return new Kvector((IntegerAtom)arg, (Sexp)Compound.nil);
+                            return new Kvector((IntegerAtom)arg, Compound.nil);
                         }
                     } else {
                         throw new InvalidParameterValueException(arg, exp);
@@ -176,7 +176,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
 
             public override Flowable apply(Compound args, Flowable exp) {
                 long len = args.Length();
-                Kvector rv = new Kvector(new IntegerAtom(len), (Sexp)Compound.nil);
+                Kvector rv = new Kvector(new IntegerAtom(len), Compound.nil);
                 for (long i = 0; i < len; i++) {
                     rv.setElement(i, args.getCar());
                     args = args.getCdr();

@@ -110,14 +110,14 @@ namespace Zenletia.Kablok.Runtime.evaluator.streams {
 
             //Second alternative: a functor and a stream of argument's lists
             else if (args is KStream) {
-                Flowable s1 = apply((Flowable)args.getHead(), exp, globals);
+                Flowable s1 = apply(args.getHead(), exp, globals);
 
                 while (!args.isSingletonStream()) {
                     if (s1 == theEmptyStream) {
                         args = args.tail();
                         if (args == theEmptyStream)
                             return args;
-                        s1 = apply((Flowable)args.getHead(), exp, globals);
+                        s1 = apply(args.getHead(), exp, globals);
                     } else {
                         return s1.interleave(new ApplyingPromise2(this, args.tail(), exp, globals));
                     }
