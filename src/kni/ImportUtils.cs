@@ -39,7 +39,7 @@ namespace Zenletia.Kablok.Runtime.kni
 			if( obj is char)                                      
 				return new CharacterAtom( (char)obj );
 			if( obj is decimal)              
-				return ((System.Decimal)obj % 1 == 0) ? (Sexp) new IntegerAtom( (long)(System.Decimal)obj ) : new FloatAtom( (double)(System.Decimal)obj );
+				return ((System.Decimal)obj % 1 == 0) ? new IntegerAtom( (long)(System.Decimal)obj ) : new FloatAtom( (double)(System.Decimal)obj );
 			if( obj is double)               
 				return new FloatAtom( (double)obj );
 			if( obj is float)                       
@@ -63,7 +63,7 @@ namespace Zenletia.Kablok.Runtime.kni
   			return new NativeTypedExpression(obj);
 		}
 		public static string unWrapAsString( Flowable obj) {
-			if( obj == (Sexp) Compound.nil )
+			if( obj == Compound.nil )
 				return null;
 			if( obj is KStream && obj != KStream.theEmptyStream)
 				obj = obj.getHead();
@@ -135,7 +135,7 @@ namespace Zenletia.Kablok.Runtime.kni
 			return (uint) unWrapKablokInteger( obj , "uint" );
 		}
 		public static long unWrapAsLong( Flowable obj) {
-			return (long) unWrapKablokInteger( obj , "long" );
+			return unWrapKablokInteger( obj , "long" );
 		}
 		public static ulong unWrapAsUlong( Flowable obj) {
 			return (ulong) unWrapKablokInteger( obj , "ulong" );
@@ -149,12 +149,12 @@ namespace Zenletia.Kablok.Runtime.kni
 		public static decimal unWrapAsDecimal( Flowable obj) {
 			if( !(obj is IntegerAtom) )
 				return (decimal) unWrapKablokFloat( obj , "decimal" );
-			return (decimal) unWrapKablokInteger( obj , "decimal" );
+			return unWrapKablokInteger( obj , "decimal" );
 		}	
 		public static object unWrapAsObject( Flowable obj) {
 			if( obj is KStream && obj != KStream.theEmptyStream)
 				obj = obj.getHead();
-			if( obj == (Sexp)Compound.nil )
+			if( obj == Compound.nil )
 				return null;
 			if( obj is NativeTypedExpression)
 				return ((NativeTypedExpression) obj).getNativeInstance();

@@ -23,7 +23,7 @@ namespace Zenletia.Kablok.Runtime.matcher
 			{
 				if (args.getCdr() == Compound.nil)
 				{
-					return env.adjoin(PairFrame.nil.addBinding(s, (Flowable) args.getCar()));
+					return env.adjoin(PairFrame.nil.addBinding(s, args.getCar()));
 				}
 			}
 			throw new System.Exception("Map out of the language with: " + args);

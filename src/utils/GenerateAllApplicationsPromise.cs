@@ -24,8 +24,7 @@ namespace Zenletia.Kablok.Runtime.utils
 
 		public override Flowable force()
 		{
-			return (Flowable)
-				fset.tail().generateAllApplications(tuple, globals);
+			return fset.tail().generateAllApplications(tuple, globals);
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace Zenletia.Kablok.Runtime.utils
 
 		public override Flowable apply(Sexp exp)
 		{
-			return (Flowable)fset.generateAllApplications(exp, globals);
+			return fset.generateAllApplications(exp, globals);
 		}
 	}
 }

@@ -42,11 +42,11 @@ namespace Zenletia.Kablok.Runtime.utils
 			}
 			if (!isNegative)
 			{
-				return (long)cum;
+				return cum;
 			}
 			else
 			{
-				return (long)cum * -1;
+				return cum * -1;
 			}		
 		}
 		

@@ -157,7 +157,7 @@ namespace Zenletia.Kablok.Runtime.utils {
             sb.Append(String.Format("<P>Total time: {0} milliseconds ({1} ticks)</P>", milliseconds, ticks));
             sb.Append("<TABLE BORDER=1><TR><TD BGCOLOR=#0000FF><FONT COLOR=#FFFFFF><B>Function</B></FONT></TD><TD BGCOLOR=#0000FF><FONT COLOR=#FFFFFF><B>Calls</B></FONT></TD><TD BGCOLOR=#0000FF><FONT COLOR=#FFFFFF><B>Time (milliseconds)</B></FONT></TD><TD BGCOLOR=#0000FF><FONT COLOR=#FFFFFF><B>Time (ticks)</B></FONT></TD><TD BGCOLOR=#0000FF><FONT COLOR=#FFFFFF><B>Percentage</B></FONT></TD></TR>");
             foreach (var pair in _Data) {
-                sb.Append(String.Format("<TR><TD>{0}</TD><TD>{1}</TD><TD>{2}</TD><TD>{3}</TD><TD>{4}</TD></TR>", pair.Key, _Counts[pair.Key], pair.Value, _Ticks[pair.Key], String.Format("{0:0.000000}", ((double)pair.Value / (double)milliseconds))));
+                sb.Append(String.Format("<TR><TD>{0}</TD><TD>{1}</TD><TD>{2}</TD><TD>{3}</TD><TD>{4}</TD></TR>", pair.Key, _Counts[pair.Key], pair.Value, _Ticks[pair.Key], String.Format("{0:0.000000}", (pair.Value / (double)milliseconds))));
             }
             sb.Append("</TABLE></BODY></HTML>");
             File.AppendAllText(HTML_FILE, sb.ToString());

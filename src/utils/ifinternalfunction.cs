@@ -31,7 +31,7 @@ namespace Zenletia.Kablok.Runtime.utils
 		{
 			if (exp == Globals.FALSE)
 			{
-				return (Flowable)ca.ifmethod(label2, env, globals);
+				return ca.ifmethod(label2, env, globals);
 			}
 			else if (exp.symbolicP())
 			{
@@ -42,7 +42,7 @@ namespace Zenletia.Kablok.Runtime.utils
 			}
 			else
 			{
-				return (Flowable)ca.ifmethod(label1, env, globals);
+				return ca.ifmethod(label1, env, globals);
 			}
 		}
 		
