@@ -100,7 +100,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
         /// <summary>
         /// Returns true if c is constituent in a kablok variable
         /// </summary>
-        private bool isConstinuent(int ch)
+        private bool isConstituent(int ch)
         {
             if (ch >= 48 && ch <= 57)//0-9 
                 return true;
@@ -267,7 +267,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
                             if (!token.thevalue.Equals(EMPTY))
                                 finished = true;
                         }
-                        else if (isConstinuent(c))
+                        else if (isConstituent(c))
                         {
                             finished = identifyToken(c);
                         }
@@ -396,7 +396,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
 					the_char = System.Char.ToLower((char) the_char);
 				}
 				
-				if (!isConstinuent(the_char) && values[values.Length - 1] != '\\')
+				if (!isConstituent(the_char) && values[values.Length - 1] != '\\')
 				{
 					endRead = true;
 				}
@@ -680,7 +680,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
             int temp = theReader.read();
             values.Append((char)temp);
             temp = theReader.read();
-            while (isConstinuent(temp))
+            while (isConstituent(temp))
             {
                 values.Append((char)temp);
                 temp = theReader.read();
@@ -798,7 +798,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
             StringBuilder values = new StringBuilder();
             long number= 0;
             int newChar = theReader.read();
-            while (isConstinuent(newChar))
+            while (isConstituent(newChar))
             {
                 values.Append((char)newChar);
                 newChar = theReader.read();

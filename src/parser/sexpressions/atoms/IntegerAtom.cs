@@ -128,23 +128,23 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         }
         public override NumberAtom pow(ComplexAtom power)
         {
-            double base_Renamed = this.getValue();
-            if (base_Renamed < 0)
-                return complexToComplex(new ComplexAtom(new FloatAtom(base_Renamed), new FloatAtom(0)), power);
-            return new FloatAtom(System.Math.Pow(base_Renamed, power.real.doubleValue())).mul(new ComplexAtom(new FloatAtom(System.Math.Cos(power.imaginary.doubleValue() * System.Math.Log(base_Renamed))), new FloatAtom(System.Math.Sin(power.imaginary.doubleValue() * System.Math.Log(base_Renamed)))));
+            double baseValue = this.getValue();
+            if (baseValue < 0)
+                return complexToComplex(new ComplexAtom(new FloatAtom(baseValue), new FloatAtom(0)), power);
+            return new FloatAtom(System.Math.Pow(baseValue, power.real.doubleValue())).mul(new ComplexAtom(new FloatAtom(System.Math.Cos(power.imaginary.doubleValue() * System.Math.Log(baseValue))), new FloatAtom(System.Math.Sin(power.imaginary.doubleValue() * System.Math.Log(baseValue)))));
         }
         public override NumberAtom pow(IntegerAtom power)
         {
             NumberAtom res;
             long newpower = power.getValue();
-            long base_Renamed = this.getValue();
+            long baseValue = this.getValue();
             if (newpower > 0)
             {
-                res = new IntegerAtom(intPower(base_Renamed, newpower));
+                res = new IntegerAtom(intPower(baseValue, newpower));
             }
             else
             {
-                res = new RationalAtom(1, intPower(base_Renamed, (newpower < 0) ? newpower * -1 : newpower)).simplify();
+                res = new RationalAtom(1, intPower(baseValue, (newpower < 0) ? newpower * -1 : newpower)).simplify();
             }
             return res;
         }
@@ -152,15 +152,15 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
         {
             NumberAtom res;
             double newpower = power.getValue();
-            double base_Renamed = this.getValue();
-            if (base_Renamed < 0.0)
+            double baseValue = this.getValue();
+            if (baseValue < 0.0)
             {
-                double a = System.Math.Pow(System.Math.Abs(base_Renamed), newpower);
+                double a = System.Math.Pow(System.Math.Abs(baseValue), newpower);
                 res = new ComplexAtom(new FloatAtom(a * System.Math.Cos(System.Math.PI * newpower)), new FloatAtom(a * System.Math.Sin(System.Math.PI * newpower)));
             }
             else
             {
-                res = new FloatAtom(System.Math.Pow(base_Renamed, newpower));
+                res = new FloatAtom(System.Math.Pow(baseValue, newpower));
             }
             return res;
         }

@@ -585,8 +585,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.compounds
 		{
 			if (Compound.nil != null)
 			{
-				string strError_jj = MessageStrings.getString("5070");
-				throw new KablokSystemException(String.Format(strError_jj), new object[] {"NilCompound"});
+				string message = MessageStrings.getString("5070");
+				throw new KablokSystemException(String.Format(message), new object[] {"NilCompound"});
 			}
 		}
 
@@ -688,8 +688,8 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.compounds
 
 		public override Binding toBinding()
 		{
-			string strError_jj = MessageStrings.getString("5080");
-			throw new FatalErrorException(String.Format(strError_jj, "[toBinding] of class [NilCompound]"));
+			string message = MessageStrings.getString("5080");
+			throw new FatalErrorException(String.Format(message, "[toBinding] of class [NilCompound]"));
 		}
 
 		public override PairFrame toPairFrame()
