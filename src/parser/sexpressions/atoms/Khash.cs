@@ -50,8 +50,7 @@ namespace Zenletia.Kablok.Runtime.parser.sexpressions.atoms
             public override int GetHashCode()
             {
                 Sexp hashed = this.key.typedExpressionp() ? this.key.getExpression() : this.key;
-                int hash = hashed is RealNumberAtom ? ((RealNumberAtom) hashed).doubleValue().GetHashCode() : hashed.GetHashCode();
-                return hash;
+                return hashed is RealNumberAtom ? ((RealNumberAtom) hashed).doubleValue().GetHashCode() : hashed.GetHashCode();
             }
             public override string ToString()
             {
