@@ -580,8 +580,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			{
                 if (args.getCdr().getCdr() == Compound.nil && args.getCdr().getCar() is SegmentAtom)
                 {
-                    Flowable toret = fmap(args.getCar(), ((SegmentAtom)args.getCdr().getCar()).segmentValue());
-                    return toret;
+                    return fmap(args.getCar(), ((SegmentAtom)args.getCdr().getCar()).segmentValue());
                 }
 				
 				Compound dimension = Compound.nil;
