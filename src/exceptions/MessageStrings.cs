@@ -21,8 +21,7 @@ namespace Zenletia.Kablok.Runtime.exceptions
 		{
 			try
 			{
-				System.String msg = intlstrings.GetString(key);
-				return msg;
+				return intlstrings.GetString(key);
 			}
 			catch
 			{

@@ -193,8 +193,7 @@ namespace Zenletia.Kablok.Runtime.kni
 						continue;
 					else
 						methodsinside.Add( availableMethods[i] );
-			MethodInfo[] methodsReturn = ( MethodInfo[] ) methodsinside.ToArray( typeof( MethodInfo ) ) ;
-			return methodsReturn  ;
+			return ( MethodInfo[] ) methodsinside.ToArray( typeof( MethodInfo ) );
 		}
 
 		/// <summary>

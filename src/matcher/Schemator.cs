@@ -269,8 +269,7 @@ namespace Zenletia.Kablok.Runtime.matcher
 				{
 					aList = (Compound) aCompound;
 				}
-				Compound newCompound = new Compound(aSexp, aList);
-				return newCompound;
+				return new Compound(aSexp, aList);
 			}
 		}
 	}
