@@ -353,7 +353,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			public HashTable()
 			{
 				parameters = 0;
-				opParameters = -5;
+				opParameters = ZERO_OR_MORE;
 			}
 
 			public override Flowable apply(Compound args, Flowable exp)
@@ -392,7 +392,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			public HashTableEqual()
 			{
 				parameters = 0;
-				opParameters = -5;
+				opParameters = ZERO_OR_MORE;
 			}
 
 			public override Flowable apply(Compound args, Flowable exp)

@@ -189,7 +189,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			public List()
 			{
 				parameters = 0;
-				opParameters = -5;
+				opParameters = ZERO_OR_MORE;
 			}
 
 			public override Zenletia.Kablok.Runtime.evaluator.streams.Flowable apply(Zenletia.Kablok.Runtime.parser.sexpressions.compounds.Compound args, Zenletia.Kablok.Runtime.evaluator.streams.Flowable exp)
@@ -218,7 +218,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			public ListSta()
 			{
 				parameters = 2;
-				opParameters = -5;
+				opParameters = ZERO_OR_MORE;
 			}
 
 			public override Zenletia.Kablok.Runtime.evaluator.streams.Flowable apply(Zenletia.Kablok.Runtime.parser.sexpressions.compounds.Compound args, Zenletia.Kablok.Runtime.evaluator.streams.Flowable exp)
@@ -304,7 +304,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			public Append()
 			{
 				parameters = 0;
-				opParameters = -5;
+				opParameters = ZERO_OR_MORE;
 			}
 
 			public override Zenletia.Kablok.Runtime.evaluator.streams.Flowable apply(Zenletia.Kablok.Runtime.parser.sexpressions.compounds.Compound args, Zenletia.Kablok.Runtime.evaluator.streams.Flowable exp)
@@ -1269,7 +1269,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			{
 				this.globals = globals;
 				parameters = 2;
-				opParameters = -5;
+				opParameters = ZERO_OR_MORE;
 			}
 			
 			public override Zenletia.Kablok.Runtime.evaluator.streams.Flowable apply(Zenletia.Kablok.Runtime.parser.sexpressions.compounds.Compound args, Zenletia.Kablok.Runtime.evaluator.streams.Flowable exp)

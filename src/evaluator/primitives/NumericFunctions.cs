@@ -75,7 +75,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public Div()
             {
                 parameters = 0;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -112,7 +112,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public Min()
             {
                 parameters = 0;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -191,7 +191,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public Plu()
             {
                 parameters = 0;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -241,7 +241,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public Sta()
             {
                 parameters = 0;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
 
@@ -380,7 +380,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public Equ()
             {
                 parameters = 1;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -422,7 +422,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public Lt()
             {
                 parameters = 1;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -463,7 +463,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public Gt()
             {
                 parameters = 1;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -505,7 +505,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public GtEqu()
             {
                 parameters = 1;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -553,7 +553,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public LtEqu()
             {
                 parameters = 1;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -601,7 +601,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public LtGt()
             {
                 parameters = 1;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -725,7 +725,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public MaxFunc()
             {
                 parameters = 1;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)
@@ -776,7 +776,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public MinFunc()
             {
                 parameters = 1;
-                opParameters = -5;
+                opParameters = ZERO_OR_MORE;
             }
 
             public override Flowable apply(Compound args, Flowable exp)

@@ -1433,7 +1433,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			{
 				this.globals = globals;
 				parameters = 2;
-				opParameters = -5;
+				opParameters = ZERO_OR_MORE;
 			}
 
 			///<summary> Please refer to SRFI 28 SPECS.</summary>

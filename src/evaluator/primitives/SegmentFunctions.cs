@@ -117,8 +117,8 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 		{
 			public Segment():base()
 			{
-				parameters = - 5;
-				opParameters = - 5;
+				parameters = ZERO_OR_MORE;
+				opParameters = ZERO_OR_MORE;
 			}
 						
 			public override Flowable apply(Compound args, Flowable exp)
@@ -557,7 +557,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			public Map(Globals globals):base()
 			{
 				parameters = 2;
-				opParameters = - 5;
+				opParameters = ZERO_OR_MORE;
 				this.globals = globals;
 			}
 			
@@ -1321,7 +1321,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 		{
 			public AtSymbol():base()
 			{
-				parameters = - 5;
+				parameters = ZERO_OR_MORE;
 				opParameters = 0;
 			}
 			

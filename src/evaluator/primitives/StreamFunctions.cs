@@ -53,7 +53,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
 			public SchematorFunc(Globals globals) {
 				this.globals = globals;
 				this.parameters = 1;
-				this.opParameters = -5;
+				this.opParameters = ZERO_OR_MORE;
 			}
 	
 			public override Flowable apply(Compound args, Flowable exp) {

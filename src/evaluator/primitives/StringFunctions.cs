@@ -139,7 +139,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public String()
                 : base()
             {
-                this.parameters = -5;
+                this.parameters = ZERO_OR_MORE;
                 this.opParameters = 0;
             }
 
@@ -816,7 +816,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives
             public StringAppend()
                 : base()
             {
-                this.parameters = -5;
+                this.parameters = ZERO_OR_MORE;
                 this.opParameters = 0;
             }
 

@@ -170,7 +170,7 @@ namespace Zenletia.Kablok.Runtime.evaluator.primitives {
         private class KVector : PrimitiveFunction {
 
             public KVector() {
-                parameters = -5;
+                parameters = ZERO_OR_MORE;
                 opParameters = 0;
             }
 
