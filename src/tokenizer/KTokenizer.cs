@@ -151,7 +151,7 @@ namespace Zenletia.Kablok.Runtime.tokenizer
         /// </summary>
         public virtual Token nextToken()
         {
-            token.tag = 0;
+            token.tag = Token.NONE;
             token.thevalue = EMPTY;
                 
             bool finished = false;
